@@ -158,7 +158,7 @@ namespace MotorSupport.AbsoEmulation
 			// Asynchronous write: a failure returned here means the request was not sent, and the
 			// callback reports the later outcome.
 			CommManage_Result writeResult = _commManage.CommandWrite(rwParams, WriteStopCallback, false);
-			if (writeResult != CommManage_Result.Ok)
+			if (writeResult != CommManage_Result.Success)
 			{
 				AlarmManage.GetInstance().CommErrorSequence(AxisSelected);
 				WriteStopMsg = GetWriteStopMsg(AbsoWriteStopStatus.Error);
@@ -168,7 +168,7 @@ namespace MotorSupport.AbsoEmulation
 
 		private void WriteStopCallback(CommManage_Result result)
 		{
-			if (result != CommManage_Result.Ok)
+			if (result != CommManage_Result.Success)
 			{
 				AlarmManage.GetInstance().CommErrorSequence(AxisSelected);
 				WriteStopMsg = GetWriteStopMsg(AbsoWriteStopStatus.Error);
@@ -201,7 +201,7 @@ namespace MotorSupport.AbsoEmulation
 			// are taken from the return value before continuing. The write must succeed before the
 			// read is attempted.
 			CommManage_Result writeResult = _commManage.CommandWrite(writeRwParams, null, true);
-			if (writeResult != CommManage_Result.Ok)
+			if (writeResult != CommManage_Result.Success)
 			{
 				ReadLocationMsg = GetReadLocationMsg(AbsoReadLocationStatus.Error);
 				AlarmManage.GetInstance().CommErrorSequence(AxisSelected);
@@ -218,7 +218,7 @@ namespace MotorSupport.AbsoEmulation
 			};
 
 			CommManage_Result readResult = _commManage.CommandRead(readRwParams, null, true);
-			if (readResult != CommManage_Result.Ok)
+			if (readResult != CommManage_Result.Success)
 			{
 				ReadLocationMsg = GetReadLocationMsg(AbsoReadLocationStatus.Error);
 				AlarmManage.GetInstance().CommErrorSequence(AxisSelected);

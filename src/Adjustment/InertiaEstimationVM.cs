@@ -364,7 +364,7 @@ namespace MotorSupport.Adjustment
             result = _commManage.ToggleServo(AxisSelected);
 
             // 結果
-            if (result != CommManage_Result.OK)
+            if (result != CommManage_Result.Success)
             {
                 // On failure ServoMsg is not refreshed, so it keeps the previous servo state text.
                 AlarmManage.GetInstance().CommErrorSequence(AxisSelected);
@@ -432,7 +432,7 @@ namespace MotorSupport.Adjustment
                     var result = WriteObserverFrequency(AxisSelected, ObserverFrequency);
                     // The observer frequency is written first. If this write fails, the estimation
                     // itself is never started.
-                    if (result != CommManage_Result.OK)
+                    if (result != CommManage_Result.Success)
                     {
                         // 実行結果更新
                         InertiaEstimationMsg = GetInertiaEstimationStatusMsg(InertiaEstimationStatus.Error);
@@ -449,7 +449,7 @@ namespace MotorSupport.Adjustment
                         var parameter = new CommManage_InertiaEstimationParameter()
                         {
                             PositionControl = 0,
-                            GearRatio = _paramManage.GetMotorData(AxisSelected, Label_Motor.CalculationGearRatio_2210),
+                            GearRatio = _paramManage.GetMotorData(AxisSelected, 2210),
                             RotorInertiaRatio = RotorInertiaRatio,
                             Distance = MotorDistance,
                             MaxSpeed = MotorMaxSpeed,
@@ -460,7 +460,7 @@ namespace MotorSupport.Adjustment
                         // Completion arrives in InertiaEstimationCallback, which also receives the
                         // Cancel result when CommandActionCancel is used.
                         result = _commManage.CommandActionInertiaEstimation(AxisSelected, parameter, InertiaEstimationCallback);
-                        if (result != CommManage_Result.OK)
+                        if (result != CommManage_Result.Success)
                         {
                             // 実行結果更新
                             InertiaEstimationMsg = GetInertiaEstimationStatusMsg(InertiaEstimationStatus.Error);
@@ -502,7 +502,7 @@ namespace MotorSupport.Adjustment
             }
 
             // 結果判定
-            if(result != CommManage_Result.OK)
+            if(result != CommManage_Result.Success)
             {
                 // 実行結果更新
                 InertiaEstimationMsg = GetInertiaEstimationStatusMsg(InertiaEstimationStatus.Error);
@@ -529,7 +529,7 @@ namespace MotorSupport.Adjustment
             else
             {
                 // 推定イナーシャからロータイナーシャ比を算出
-                var currentInertia = _paramManage.GetMotorData(AxisSelected, Label_Motor.LoadInertia_2222);
+                var currentInertia = _paramManage.GetMotorData(AxisSelected, 2222);
                 // For example, an estimated inertia of 2.5 against a current value of 1.0 gives
                 // 250 %.
                 var curRotorInertiaRatio = CalcRotorInertiaRatio(estimatedInertia, currentInertia);
@@ -636,7 +636,7 @@ namespace MotorSupport.Adjustment
                 var result = WriteInertia(AxisSelected, _estimatedInertia);
                 // Writes the held estimate to 2220. The ratio field is updated only after the
                 // drive accepted the value.
-                if (result != CommManage_Result.OK)
+                if (result != CommManage_Result.Success)
                 {
                     // 実行結果更新
                     UpdateInertiaMsg = GetUpdateMsg(InertiaEstimationStatus.Error);
@@ -691,7 +691,7 @@ namespace MotorSupport.Adjustment
         {
             // The operation distance is the motor distance divided by the gear ratio. A gear ratio
             // of 0 yields infinity or NaN rather than an exception.
-            var gearRatio = _paramManage.GetMotorData(axis, Label_Motor.CalculationGearRatio_2210);
+            var gearRatio = _paramManage.GetMotorData(axis, 2210);
             var operationDistance = motorDistance / gearRatio;
             if (abs)
             {
@@ -722,7 +722,7 @@ namespace MotorSupport.Adjustment
                 new CommManage_RwParameter()
                 {
                     Axis = axis,
-                    Address = Label_Motor.LoadInertia_2220,
+                    Address = 2220,
                     Data = inertia
                 }
             };
@@ -744,7 +744,7 @@ namespace MotorSupport.Adjustment
                 new CommManage_RwParameter()
                 {
                     Axis = axis,
-                    Address = Label_Motor.ObserverFrequency_2006,
+                    Address = 2006,
                     Data = observerFrequency
                 }
             };

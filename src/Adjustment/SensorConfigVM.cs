@@ -211,25 +211,25 @@ namespace MotorSupport.Adjustment
                     // All four values go to the selected axis in one write request; the combo box
                     // ids are sent unchanged as data.
                     Axis = AxisSelected,
-                    Address = Label_Motor.OverTravel_2087,
+                    Address = 2087,
                     Data = HardwareOverTravelSelected
                 },
                 new CommManage_RwParameter()
                 {
                     Axis = AxisSelected,
-                    Address = Label_Motor.SensorDogVoltage_2075,
+                    Address = 2075,
                     Data = DogSensorSelected
                 },
                 new CommManage_RwParameter()
                 {
                     Axis = AxisSelected,
-                    Address = Label_Motor.SensorFLimitVoltage_2076,
+                    Address = 2076,
                     Data = FlsSensorSelected
                 },
                 new CommManage_RwParameter()
                 {
                     Axis = AxisSelected,
-                    Address = Label_Motor.SensorRLimitVoltage_2077,
+                    Address = 2077,
                     Data = RlsSensorSelected
                 }
             };
@@ -238,7 +238,7 @@ namespace MotorSupport.Adjustment
             // 書込み条件(ServoOff)
             var result = _commManage.CommandWrite(sensorConfigWriteParam, SensorConfig_Write_Sequence2, false);
             // Completion continues asynchronously in SensorConfig_Write_Sequence2.
-            if(result != CommManage_Result.OK)
+            if(result != CommManage_Result.Success)
             {
                 // アラーム処理
                 AlarmManage.GetInstance().CommErrorSequence(AxisSelected);
@@ -252,7 +252,7 @@ namespace MotorSupport.Adjustment
         {
             // The settings are saved only after the write has succeeded; on failure nothing is
             // saved and the status stays "-".
-            if (result != CommManage_Result.OK)
+            if (result != CommManage_Result.Success)
             {
                 // アラーム処理
                 AlarmManage.GetInstance().CommErrorSequence(AxisSelected);

@@ -10,7 +10,6 @@ using OxyPlot;
 using OxyPlot.Axes;
 using MotorSupport.CalcMotor;
 using OxyPlot.Series;
-using MotorSupport.SubWindow;
 using MotorSupport.Param;
 using MotorSupport.Comm;
 using MotorSupport.Display;

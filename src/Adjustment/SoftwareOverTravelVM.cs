@@ -141,7 +141,7 @@ namespace MotorSupport.Adjustment
 			
 			// The write proceeds only when the alarm check passes with the servo off and the mode
 			// requirement met.
-			bool result = AlarmManage.GetInstance().Check_ActionBefore(AxisSelected, AlarmManage_CheckBasic.Non, AlarmManage_CheckMode.PositionOrAbso, AlarmManage_CheckServo.ServoOff);
+			bool result = AlarmManage.GetInstance().Check_ActionBefore(AxisSelected, AlarmManage_CheckBasic.Non, AlarmManage_CheckMode.Position, AlarmManage_CheckServo.ServoOff);
 			if (!result) return;
 
 			// All three parameters go in one request, so the enable flag and both thresholds are
@@ -156,7 +156,7 @@ namespace MotorSupport.Adjustment
 			// The final argument is false, so completion is reported through the callback, not by
 			// the return value.
 			CommManage_Result writeResult = _commManage.CommandWrite(rwParams, SoftwareOverTravel_Callback, false);
-			if (writeResult != CommManage_Result.Ok)
+			if (writeResult != CommManage_Result.Success)
 			{
 				AlarmManage.GetInstance().CommErrorSequence(AxisSelected);
 			}
@@ -168,7 +168,7 @@ namespace MotorSupport.Adjustment
 		/// </summary>
 		private void SoftwareOverTravel_Callback(CommManage_Result result)
 		{
-			if (result != CommManage_Result.Ok)
+			if (result != CommManage_Result.Success)
 			{
 				AlarmManage.GetInstance().CommErrorSequence(AxisSelected);
 			}

@@ -40,7 +40,7 @@ namespace MotorSupport.Comm
         /// <summary>
         /// 通常パラメータ読込み
         /// </summary>
-        public CommManage_Result ReadNormal(Action<CommManage_Result, CommManage_RwParameter[]> callback, bool isWait)
+        public CommManage_Result ReadNormal(Action<CommManage_Result, CommManage_RwParameter[]> callback = null, bool isWait = true)
         {
             // One request per entry in this axis's list, in the list's key order.
             SortedList<int, MotorParam> motorInfoList = ParamManage.GetInstance().MotorInfo[_axisTarget];
@@ -60,7 +60,7 @@ namespace MotorSupport.Comm
         /// <summary>
         /// 通常パラメータ書込み (FLASH保存無し)
         /// </summary>
-        public CommManage_Result WriteNormal(Action<CommManage_Result> callback, bool isWait)
+        public CommManage_Result WriteNormal(Action<CommManage_Result> callback = null, bool isWait = true)
         {
             SortedList<int, MotorParam> motorInfoList = ParamManage.GetInstance().MotorInfo[_axisTarget];
             List<CommManage_RwParameter> param = new List<CommManage_RwParameter>();
@@ -69,7 +69,7 @@ namespace MotorSupport.Comm
             {
                 // Either read/write flag qualifies. Command IDs are left out, so a bulk write
                 // sends no command entries.
-                if ((item.Value.Type & (PType.IntegerRw | PType.FloatRw)) != 0   // 読み書き可能
+                if ((item.Value.Type & (PType.UShortRw | PType.ShortRw | PType.FloatRw)) != 0   // 読み書き可能
                     && item.Value.IsCommand == false)                             // 指令ID(コマンド)でない
                 {
                     param.Add(new CommManage_RwParameter(){ Axis = _axisTarget, Address = item.Value.Address, Data = item.Value.Data });
@@ -89,7 +89,7 @@ namespace MotorSupport.Comm
         /// <summary>
         /// 通常パラメータ書込み (FLASHへの保存)
         /// </summary>
-        public CommManage_Result WriteFlash(Action<CommManage_Result> callback, bool isWait)
+        public CommManage_Result WriteFlash(Action<CommManage_Result> callback = null, bool isWait = true)
         {
             // Only address 15 with data 0 is sent. No parameter values go with it, so values meant
             // to be saved must already be on the device, for example through WriteNormal.
@@ -106,7 +106,7 @@ namespace MotorSupport.Comm
         /// <param name="param">アドレスリスト(変数、s56、s57、s58は含まない)</param>
         /// <param name="callback">非同期で実行する場合のコールバック関数</param>
         /// <param name="isWait">trueで同期 / falseで非同期</param>
-        public CommManage_Result WriteExtra(int id, CommManage_RwParameter[] param, Action<CommManage_Result> callback, bool isWait)
+        public CommManage_Result WriteExtra(int id, CommManage_RwParameter[] param, Action<CommManage_Result> callback = null, bool isWait = true)
         {
             // The format supplies only the address-to-type map. The caller's param is sent as
             // given and is not checked against the format.
@@ -205,7 +205,7 @@ namespace MotorSupport.Comm
                 CommManage_Result rResult = _commManage.CommandReadEx(terminalParam, id, locationType, null, true);
                 // A failed read stops before any write. fileErrorMsg stays null, so only the
                 // returned result shows the failure.
-                if (rResult != CommManage_Result.OK)
+                if (rResult != CommManage_Result.Success)
                 {
                     return rResult;
                 }
@@ -223,7 +223,7 @@ namespace MotorSupport.Comm
             {
                 // Unlike WriteNormal, pass-through entries are sent too, and there is no
                 // command-ID filter.
-                if ((item.Type & (PType.PassParameter | PType.IntegerRw | PType.FloatRw)) != 0   // 通過÷or読み書き可能
+                if ((item.Type & (PType.UShortRw | PType.ShortRw | PType.FloatRw)) != 0   // 通過÷or読み書き可能
                     )
                 {
                     param.Add(new CommManage_RwParameter(){ Axis = _axisTarget, Address = item.Address, Data = item.Data });
@@ -263,7 +263,7 @@ namespace MotorSupport.Comm
             List<CommManage_RwParameter> param = new();
             foreach (var item in locationList)
             {
-                if ((item.Type & (PType.PassParameter | PType.IntegerRw | PType.FloatRw)) != 0   // 通過÷or読み書き可能
+                if ((item.Type & (PType.UShortRw | PType.ShortRw | PType.FloatRw)) != 0   // 通過÷or読み書き可能
                     )
                 {
                     param.Add(new CommManage_RwParameter(){ Axis = _axisTarget, Address = item.Address, Data = item.Data });
@@ -351,7 +351,7 @@ namespace MotorSupport.Comm
         /// <param name="id">データ転送指令のID(1:テーブルデータ転送、2:オートゲイン　など)</param>
         /// <param name="callback">非同期で実行する場合のコールバック関数</param>
         /// <param name="isWait">trueで同期 / falseで非同期</param>
-        public CommManage_Result ReadExtra(int id, Action<CommManage_Result, CommManage_RwParameter[]> callback, bool isWait)
+        public CommManage_Result ReadExtra(int id, Action<CommManage_Result, CommManage_RwParameter[]> callback = null, bool isWait = true)
         {
             SpecialDataFormat format = ParamManage.GetInstance().SpecialData_LoadFormat(_axisTarget, id);
             Dictionary<int, PType> locationType = format.GetLocationType();
@@ -375,7 +375,7 @@ namespace MotorSupport.Comm
                     new CommManage_RwParameter(){ Axis = _axisTarget, Address = 3 }   // tabsize
                 };
                 CommManage_Result retResult = _commManage.CommandReadEx(tableParam, id, locationType, null, true);
-                if (retResult != CommManage_Result.OK)
+                if (retResult != CommManage_Result.Success)
                 {
                     return retResult;
                 }
@@ -403,7 +403,7 @@ namespace MotorSupport.Comm
                     new CommManage_RwParameter(){ Axis = _axisTarget, Address = 1 }   // tmpAnsNum
                 };
                 CommManage_Result retResult = _commManage.CommandReadEx(tableParam, id, locationType, null, true);
-                if (retResult != CommManage_Result.OK)
+                if (retResult != CommManage_Result.Success)
                 {
                     return retResult;
                 }
@@ -465,7 +465,7 @@ namespace MotorSupport.Comm
         {
             string errorMsg = null;
 
-            if (result != CommManage_Result.OK)
+            if (result != CommManage_Result.Success)
             {
                 _readExtraCallback?.Invoke(result, readData, errorMsg);
                 return;
@@ -556,7 +556,7 @@ namespace MotorSupport.Comm
         {
             // 自動調整実行
             CommManage_Result retVal = _commManage.CommandActionAutoAdjustment(_axisTarget, adjustMode, null, true);
-            if (retVal != CommManage_Result.OK)
+            if (retVal != CommManage_Result.Success)
             {
                 return retVal;
             }

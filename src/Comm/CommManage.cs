@@ -202,7 +202,7 @@ namespace MotorSupport.Comm
         }
 
         // 読み出し処理
-        public CommManage_Result CommandRead(CommManage_RwParameter[] param, Action<CommManage_Result, CommManage_RwParameter[]> callback, bool isWait)
+        public CommManage_Result CommandRead(CommManage_RwParameter[] param, Action<CommManage_Result, CommManage_RwParameter[]> callback = null, bool isWait = true)
         {
             //ポートが開いてなければ、ここで終了
             if (!_commModbus.IsOpen())
@@ -480,7 +480,7 @@ namespace MotorSupport.Comm
         }
 
         //書き込み処理
-        public CommManage_Result CommandWrite(CommManage_RwParameter[] param, Action<CommManage_Result> callback, bool isWait)
+        public CommManage_Result CommandWrite(CommManage_RwParameter[] param, Action<CommManage_Result> callback = null, bool isWait = true)
         {
             //ポートが開いてなければ、ここで終了
             if (!_commModbus.IsOpen())
@@ -744,7 +744,7 @@ namespace MotorSupport.Comm
 
 
         // 読み出し処理(複合参照)
-        public CommManage_Result CommandReadEx(CommManage_RwParameter[] param, int id, Dictionary<int, PType> locationType, Action<CommManage_Result, CommManage_RwParameter[]> callback, bool isWait)
+        public CommManage_Result CommandReadEx(CommManage_RwParameter[] param, int id, Dictionary<int, PType> locationType, Action<CommManage_Result, CommManage_RwParameter[]> callback = null, bool isWait = true)
         {
             //ポートが開いてなければ、ここで終了
             if (!_commModbus.IsOpen())
@@ -930,7 +930,7 @@ namespace MotorSupport.Comm
         }
 
         //書き込み処理(複合参照)
-        public CommManage_Result CommandWriteEx(CommManage_RwParameter[] param, int id, Dictionary<int, PType> locationType, Action<CommManage_Result> callback, bool isWait)
+        public CommManage_Result CommandWriteEx(CommManage_RwParameter[] param, int id, Dictionary<int, PType> locationType, Action<CommManage_Result> callback = null, bool isWait = true)
         {
             //ポートが開いてなければ、ここで終了
             if (!_commModbus.IsOpen())

@@ -13,4 +13,21 @@ namespace MotorSupport.Comm
         public double DetectedTime { get; set; }
         public double DetectedRange { get; set; }
     }
+
+    /// <summary>
+    /// ドライバ内部の原点復帰パラメータの値
+    /// </summary>
+    public static class OrgInsideParameter
+    {
+        /// <summary>
+        /// 原点復帰方式（2016 の値）
+        /// </summary>
+        public enum OrgMethod
+        {
+            LimitSensor1 = 0,
+            StopperPush = 1,
+            LimitSensor2 = 2,
+            LimitSensor3 = 3,
+        }
+    }
 }

@@ -26,7 +26,6 @@ using Microsoft.Win32;
 
 using System.Threading.Tasks;
 using System.Numerics;
-using MathNet.Numerics.StatisticalMethods;
 using MathNet.Numerics.Integration;
 using MathNet.Numerics.IntegralTransforms;
 using MathNet.Numerics.LinearAlgebra;
@@ -1312,12 +1311,12 @@ namespace MotorSupport.Display
 
             // Minは下限値、Maxは上限値として突っ込む。
             FreqAnalysisPeakCalcPoint p1 = FreqPeakAnalysisGetFreqGain(fFTResult, PeakMinFreq, out status);
-            if (status.status != FreqAnalysisPeakCalcStatusType.Success)
+            if (status.status != FreqAnalysisPeakCalcStatusType.Normal)
             {
                 return status;
             }
             FreqAnalysisPeakCalcPoint p2 = FreqPeakAnalysisGetFreqGain(fFTResult, PeakMaxFreq, out status);
-            if (status.status != FreqAnalysisPeakCalcStatusType.Success)
+            if (status.status != FreqAnalysisPeakCalcStatusType.Normal)
             {
                 return status;
             }
@@ -1335,7 +1334,7 @@ namespace MotorSupport.Display
 
             // f3,g3を上の値から引っ張ってくる。
             FreqAnalysisPeakCalcPoint p3 = FreqPeakAnalysisGetf3g3(fFTResult, datas, out status);
-            if (status.status != FreqAnalysisPeakCalcStatusType.Success)
+            if (status.status != FreqAnalysisPeakCalcStatusType.Normal)
             {
                 return status;
             }

@@ -1,8 +1,6 @@
 using MotorSupport.Comm;
 using MotorSupport.Common;
-using MotorSupport.Display.SubWindow;
 using MotorSupport.Param;
-using MotorSupport.Tool;
 using MotorSupport.ViewModel;
 using OxyPlot;
 using OxyPlot.Annotations;
@@ -473,7 +471,7 @@ namespace MotorSupport.Display
             FreqAnalysisPeakCalcPoint calcPoint;
             FreqAnalysisPeakCalcStatus calcStatus = _frequencyAnalyzeModel.FreqAnalysisCalcPeak(out calcPoint);
 
-            if (calcStatus.status != FreqAnalyzeStatusType.Success)
+            if (calcStatus.status != FreqAnalysisPeakCalcStatusType.Normal)
             {
                 PeakAnalysisMsg = (calcStatus.msg);
             }

@@ -287,7 +287,7 @@ namespace MotorSupport.Display
             var wret = _commManage.CommandWrite(commArea, CallbackWrite);
             // Only an immediate failure is reported here; success is reported later by
             // CallbackWrite.
-            if (wret != CommManage_Result.OK)
+            if (wret != CommManage_Result.Success)
             {
                 StatusMessage = _commStatusMsg.StopComm(wret);
             }
@@ -310,7 +310,7 @@ namespace MotorSupport.Display
             // 書き込み処理
             var commArea = new CommAreaRw(AxisSelected);
             var wret = commArea.WriteNormal(CallbackWrite);
-            if (wret != CommManage_Result.OK)
+            if (wret != CommManage_Result.Success)
             {
                 StatusMessage = _commStatusMsg.StopComm(wret);
             }
@@ -333,7 +333,7 @@ namespace MotorSupport.Display
             // 書き込み処理
             var commArea = new CommAreaRw(AxisSelected);
             var wret = commArea.WriteFlash(CallbackWrite);
-            if (wret != CommManage_Result.OK)
+            if (wret != CommManage_Result.Success)
             {
                 StatusMessage = _commStatusMsg.StopComm(wret);
             }
@@ -372,7 +372,7 @@ namespace MotorSupport.Display
 
             // 読み込み処理
             var rret = _commManage.CommandRead(commArea, CallbackRead);
-            if (rret != CommManage_Result.OK)
+            if (rret != CommManage_Result.Success)
             {
                 StatusMessage = _commStatusMsg.StopComm(rret);
             }
@@ -395,7 +395,7 @@ namespace MotorSupport.Display
             // 読み込み処理
             var commArea = new CommAreaRw(AxisSelected);
             var wret = commArea.ReadNormal(CallbackRead);
-            if (wret != CommManage_Result.OK)
+            if (wret != CommManage_Result.Success)
             {
                 StatusMessage = _commStatusMsg.StopComm(wret);
             }
@@ -447,21 +447,21 @@ namespace MotorSupport.Display
             // ドライバの初期化処理を記載
             // ----------------------------------------------------
             commRet = commArea.WriteExtraToInit(1);
-            if (commRet != CommManage_Result.OK)
+            if (commRet != CommManage_Result.Success)
             {
                 StatusMessage = _commStatusMsg.StopComm(commRet);
                 return;
             }
 
             commRet = commArea.WriteExtraToInit(2);
-            if (commRet != CommManage_Result.OK)
+            if (commRet != CommManage_Result.Success)
             {
                 StatusMessage = _commStatusMsg.StopComm(commRet);
                 return;
             }
 
             commRet = commArea.WriteExtraToInit(3);
-            if (commRet != CommManage_Result.OK)
+            if (commRet != CommManage_Result.Success)
             {
                 StatusMessage = _commStatusMsg.StopComm(commRet);
                 return;
@@ -476,7 +476,7 @@ namespace MotorSupport.Display
             }
 
             commRet = commArea.WriteNormal(ActionParamInit_Callback);
-            if (commRet != CommManage_Result.OK)
+            if (commRet != CommManage_Result.Success)
             {
                 StatusMessage = _commStatusMsg.StopComm(commRet);
             }
@@ -485,7 +485,7 @@ namespace MotorSupport.Display
         // サーボドライバの初期化アクションコールバック
         private void ActionParamInit_Callback(CommManage_Result result)
         {
-            if (result != CommManage_Result.OK)
+            if (result != CommManage_Result.Success)
             {
                 StatusMessage = _commStatusMsg.StopComm(result);
                 return;
@@ -494,7 +494,7 @@ namespace MotorSupport.Display
             // FlashROMへの書き込み
             var commArea = new CommAreaRw(AxisSelected);
             result = commArea.WriteFlash(null, true);
-            if (result != CommManage_Result.OK)
+            if (result != CommManage_Result.Success)
             {
                 StatusMessage = _commStatusMsg.StopComm(result);
                 return;
@@ -505,7 +505,7 @@ namespace MotorSupport.Display
             _commManage.DriverReset(AxisSelected);
 
             result = _commManage.DriverReset_AfterRead(AxisSelected);
-            if (result != CommManage_Result.OK)
+            if (result != CommManage_Result.Success)
             {
                 StatusMessage = _commStatusMsg.StopComm(result);
                 return;

@@ -80,7 +80,7 @@ namespace MotorSupport.Menu
             for (int i = 1; i < paramMng.AxisInfo.Count; i++)
             {
                 string id = string.Format("{0:D3}", i) + "：";
-                comboBoxList.Add(new ComboBoxBase() { Id = i, Description = id + paramMng.AxisInfo[i].AxisShowName });
+                comboBoxList.Add(new ComboBoxBase() { Id = i, Description = id + paramMng.AxisInfo[i].ShowName });
             }
             AxisShowNameSource = comboBoxList;
             // Should be an index from 1 up, so the combo box finds a matching Id. A value with no

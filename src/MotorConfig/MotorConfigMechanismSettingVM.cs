@@ -1,4 +1,3 @@
-using MotorSupport.Log;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;

@@ -1,5 +1,4 @@
 using log4net;
-using MotorSupport.Log;
 using System;
 using System.Reflection;
 using System.Windows;

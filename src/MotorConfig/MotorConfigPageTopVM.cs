@@ -1,4 +1,3 @@
-using MotorSupport.Log;
 using System.Windows.Input;
 using System.Windows.Navigation;
 using MotorSupport.Param;

@@ -1,4 +1,3 @@
-using Ivi.Visa;
 using log4net;
 using MotorSupport.Comm;
 using MotorSupport.Common;

@@ -150,7 +150,7 @@ namespace MotorSupport.MotorConfig
             if (!commMng.IsOpen())
             {
                 // NG：通信異常
-                alermMng.addCurrentAlerm(-1, AlermManage.Alerm.AlermType.ErrorCommunication);
+                alermMng.addCurrentAlerm(-1, 102);
                 winMng.MainWindow_ShowAlerm();
                 return;
             }

@@ -4,6 +4,19 @@ using System.Collections.Generic;
 namespace MotorSupport.MotorSelect
 {
   /// <summary>
+  /// ページ番号（PageList の順）
+  /// </summary>
+  enum MotorSelectPageNum
+  {
+    Top,
+    Mechanism,
+    RotaryReducerCondition,
+    BallScrewCondition,
+    OperationCondition,
+    MotorChoice,
+  }
+
+  /// <summary>
   /// Holds the main window and page instances shared by the wizard pages.
   /// </summary>
   static class MotorSelectPageManage

@@ -47,6 +47,19 @@ namespace MotorSupport.Param
 
 
         /// <summary>
+        /// 情報のアドレス（位置決めパルス数、待ち時間、特殊データ id4 の調整値）
+        /// </summary>
+        public enum InfoAddress
+        {
+            PulseNum = 2015,
+            PolePosition = 2090,
+            CorrectionSigPhase = 2093,
+            CorrectionAmp = 2094,
+            CorrectionGain = 2095,
+            IdleTime = 2097,
+        }
+
+        /// <summary>
         /// IOテーブル記録数最大値
         /// </summary>
         public static readonly int IoTable_RecordNumMax = 100;

@@ -247,7 +247,7 @@ namespace MotorSupport.ResolverTest
             }
 
             // Mode 3 is the quick tuning; completion arrives in CsigAdjust_AdjstCallback.
-            result = _commManage.CommandActionAutoAdjustment(_axis, 3, CsigAdjust_AdjstCallback, isToFile: false);
+            result = _commManage.CommandActionAutoAdjustment(_axis, 3, CsigAdjust_AdjstCallback, isWait: false);
             if (result != CommManage_Result.Success)
             {
                 AdjustMsg = CsigAdjust_GetStatusMsg(CsigAdjustStatus.Finish, result);
@@ -260,7 +260,7 @@ namespace MotorSupport.ResolverTest
         private void CsigAdjust_FullAdjust()
         {
             // Mode 4 is the fine tuning.
-            CommManage_Result result = _commManage.CommandActionAutoAdjustment(_axis, 4, CsigAdjust_AdjstCallback, isToFile: false);
+            CommManage_Result result = _commManage.CommandActionAutoAdjustment(_axis, 4, CsigAdjust_AdjstCallback, isWait: false);
             if (result != CommManage_Result.Success)
             {
                 AdjustMsg = CsigAdjust_GetStatusMsg(CsigAdjustStatus.Finish, result);

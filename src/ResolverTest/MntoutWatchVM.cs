@@ -373,7 +373,7 @@ namespace MotorSupport.ResolverTest
             var result_open = _commManage.IsOpen();
             if (!result_open)
             {
-                alermManage.addCurrentAlerm(-1, (int)AlertList.Maintenance_NonConnect_COMM1_COMM2);
+                alermManage.addCurrentAlerm(-1, 101);
                 windowManage.MainWindow_ShowAlerm();
                 return true;
             }

@@ -459,7 +459,7 @@ namespace MotorSupport.TestRun
                 bool rt = AlarmManage.GetInstance().Check_ActionBefore(
                                                      AxisSelected,
                                                      AlarmManage_CheckBasic.Ready,
-                                                     AlarmManage_CheckMode.PositionOrAbso,
+                                                     AlarmManage_CheckMode.Position,
                                                      AlarmManage_CheckServo.ServoOn);
                 if (!rt)
                 {
@@ -552,7 +552,7 @@ namespace MotorSupport.TestRun
                 bool rt = AlarmManage.GetInstance().Check_ActionBefore(
                                                      AxisSelected,
                                                      AlarmManage_CheckBasic.Ready,
-                                                     AlarmManage_CheckMode.PositionOrAbso,
+                                                     AlarmManage_CheckMode.Position,
                                                      AlarmManage_CheckServo.ServoOn);
                 if (!rt)
                 {
@@ -677,7 +677,7 @@ namespace MotorSupport.TestRun
             bool rt = AlarmManage.GetInstance().Check_ActionBefore(
                                                  AxisSelected,
                                                  AlarmManage_CheckBasic.Non,
-                                                 AlarmManage_CheckMode.PositionAbso,
+                                                 AlarmManage_CheckMode.Position,
                                                  AlarmManage_CheckServo.Non);
             // Unlike the other steps, a failed check here gets its own error message.
             if (!rt)

@@ -468,7 +468,7 @@ namespace MotorSupport.TestRun
       // Any servo action clears the last save result message.
       this.SaveMsg = this._commManage.ActionSave_MsgInit();
 
-      CommManage_Result result = CommManage_Result.Error;
+      CommManage_Result result = CommManage_Result.ErrorCommunication;
       // While a PTP move is running, the move is cancelled and the servo is toggled without the
       // alarm pre-check. The 300 ms sleep blocks the calling thread before the toggle.
       if (this.PtpTestRunning)

@@ -2,8 +2,6 @@ using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 using System.Windows;
 using MathNet.Numerics.Financial;
-using Ivi.Visa;
-using log4net.Plugin;
 using MotorSupport.Comm;
 using OxyPlot;
 

@@ -194,7 +194,7 @@ namespace MotorSupport.ZalvaFen
 
                 // Stops at the first failure; rows already read keep their new values and later
                 // rows keep their old ones.
-                if (result.Result != CommModbus_Result.OK)
+                if (result.Result != CommModbus_Result.Success)
                 {
                     sw.Stop();
                     MessageBox.Show($"{result}{System.Environment.NewLine}{sw.ElapsedMilliseconds} ms");

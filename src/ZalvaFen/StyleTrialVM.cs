@@ -1,7 +1,7 @@
 using System.Collections.ObjectModel;
 
 using MotorSupport.ViewModel;
-using MotorSupport.Style;
+using MotorSupport.Param;
 
 namespace MotorSupport.ZalvaFen
 {
@@ -21,11 +21,11 @@ namespace MotorSupport.ZalvaFen
 
         public StyleTrialVM()
         {
-            // The combo box stores Id, the StyleType value cast to int, and displays Description.
+            // The combo box stores Id, the MachineryType value cast to int, and displays Description.
             IdSource = new ObservableCollection<ComboBoxDescription>()
             {
-                new ComboBoxDescription(){ Id = (int)StyleType.GeaeedMotor, Description = "回転減速機" },
-                new ComboBoxDescription(){ Id = (int)StyleType.BallScrew, Description = "ボールねじ" }
+                new ComboBoxDescription(){ Id = (int)MachineryType.RotaryReducer, Description = "回転減速機" },
+                new ComboBoxDescription(){ Id = (int)MachineryType.BallScrew, Description = "ボールねじ" }
             };
             // Gear motor, the first entry, is selected at start.
             IdSelected = IdSource[0].Id;

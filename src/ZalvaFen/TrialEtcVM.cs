@@ -309,7 +309,7 @@ namespace MotorSupport.ZalvaFen
             // サーボスイッチ入切りの動作テスト
             var result = CommManage.GetInstance().ToggleServo(0);
 
-            if (result != CommManage_Result.OK)
+            if (result != CommManage_Result.Success)
             {
                 Text2 = "失敗";
             }
@@ -337,7 +337,7 @@ namespace MotorSupport.ZalvaFen
             result = commManager.ReadLocation(0, out var firstPos);
 
             // On a failed read the method returns silently and Text2 keeps its previous text.
-            if (result != CommManage_Result.OK)
+            if (result != CommManage_Result.Success)
             {
                 return;
             }
@@ -374,7 +374,7 @@ namespace MotorSupport.ZalvaFen
         /// </summary>
         private void TestCpCallback(CommManage_Result result, int actionTime)
         {
-            if (result != CommManage_Result.OK)
+            if (result != CommManage_Result.Success)
             {
                 Text2 += $"{Environment.NewLine}{result}";
                 return;
@@ -383,7 +383,7 @@ namespace MotorSupport.ZalvaFen
             // 終了位置の読み込み
             result = CommManage.GetInstance().ReadLocation(0, out var lastPos);
 
-            if (result != CommManage_Result.OK)
+            if (result != CommManage_Result.Success)
             {
                 Text2 += $"{Environment.NewLine}{result}";
                 return;
