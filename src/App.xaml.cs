@@ -1,3 +1,4 @@
+using System.Text;
 using System.Windows;
 
 namespace MotorSupport
@@ -7,5 +8,10 @@ namespace MotorSupport
 	/// </summary>
 	public partial class App : Application
 	{
+		public App()
+		{
+			// SHIFT_JIS のファイルを読むためのコードページ登録
+			Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+		}
 	}
 }

@@ -163,7 +163,7 @@ namespace MotorSupport
 			// viewer; a missing file makes Process.Start throw.
 			string filePath = AppDomain.CurrentDomain.BaseDirectory + @"\Pdf\MessageList.pdf";
 			//
-			Process.Start(filePath);
+			Process.Start(new ProcessStartInfo(filePath) { UseShellExecute = true });
 		}
 
 		//

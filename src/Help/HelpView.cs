@@ -39,7 +39,7 @@ namespace MotorSupport.Help
                 // base\Helpdocs\servo_adjustment\servo_adjustment.html.
                 string path = _programPath + _helpFolder + @"\" + fileName;
                 // Process.Start opens the file with the program associated with its file type.
-                Process.Start(path);
+                Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
             }
             else
             {//見つからないときエラーメッセージ

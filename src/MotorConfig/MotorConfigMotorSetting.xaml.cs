@@ -28,7 +28,7 @@ namespace MotorSupport.MotorConfig
 
                 // A null Tag throws here and is only logged, so a row without a curve does nothing
                 // visible.
-                System.Diagnostics.Process.Start(Button.Tag.ToString());
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Button.Tag.ToString()) { UseShellExecute = true });
             }
             catch (Exception ex)
             {

@@ -27,7 +27,7 @@ namespace MotorSupport.MotorSelect
         Button bt = (Button)sender;
         // Tag holds either an http address or an absolute file path, and the shell opens it with
         // its associated program.
-        System.Diagnostics.Process.Start(bt.Tag.ToString());
+        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(bt.Tag.ToString()) { UseShellExecute = true });
       }
       catch (Exception ex)
       {

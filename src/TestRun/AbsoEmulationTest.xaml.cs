@@ -22,7 +22,7 @@ namespace MotorSupport.TestRun
         {
             // ガイドを表示
             string pdfPath = AppDomain.CurrentDomain.BaseDirectory + @"\Pdf\AbsoEmulationTestGuide.pdf";
-            System.Diagnostics.Process.Start(pdfPath);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(pdfPath) { UseShellExecute = true });
         }
 
         /// <summary>
