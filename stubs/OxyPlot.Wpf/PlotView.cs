@@ -2,7 +2,7 @@
 // OxyPlot.SkiaSharp's PngExporter draws the model to PNG bytes at the control's size, and an Image
 // shows them. It draws again when Model changes, on InvalidatePlot (also when the view model calls
 // PlotModel.InvalidatePlot, since the model is attached to this view) and when the size changes.
-// No mouse pan/zoom, tracker or clipboard.
+// Background is painted under the picture. No mouse pan/zoom, tracker or clipboard.
 using System;
 using System.IO;
 using System.Windows;
@@ -68,6 +68,12 @@ namespace OxyPlot.Wpf
 				stream.Position = 0;
 				_image.Source = BitmapFrame.Create(stream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
 			}
+		}
+
+		/// <summary>Paints Background (the views set it; the model's own background is usually left empty) under the picture.</summary>
+		protected override void OnRender(System.Windows.Media.DrawingContext drawingContext)
+		{
+			drawingContext.DrawRectangle(Background, null, new Rect(RenderSize));
 		}
 
 		PlotModel IPlotView.ActualModel => Model;
