@@ -454,9 +454,7 @@ namespace MotorSupport.Comm
                 {
                     break;
                 }
-                // ShortRo and FloatRo are not in this list, so runs of those types are not checked
-                // for gaps in their addresses.
-                if ((cType & (PType.BitRw | PType.BitRo | PType.UShortRw | PType.ShortRw | PType.FloatRw | PType.UShortRo)) != 0)
+                if ((cType & (PType.BitRw | PType.BitRo | PType.UShortRw | PType.ShortRw | PType.FloatRw | PType.UShortRo | PType.ShortRo | PType.FloatRo)) != 0)
                 {
                     //連続をチェック
                     beforeAddress += baseAdder;
@@ -656,9 +654,7 @@ namespace MotorSupport.Comm
                     break;
                 }
 
-                // Only these RW types are checked for contiguity. The broader match above lets a
-                // ShortRw run continue across gaps.
-                if ((cType & (PType.BitRw | PType.UShortRw | PType.FloatRw)) != 0)
+                if ((cType & (PType.BitRw | PType.UShortRw | PType.ShortRw | PType.FloatRw)) != 0)
                 {
                     //RWパラメータの場合は連続をチェック
                     beforeAddress += baseAdder;
