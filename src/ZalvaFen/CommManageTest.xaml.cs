@@ -15,7 +15,7 @@ namespace MotorSupport.ZalvaFen
     {
         public CommManageTest()
         {
-            // A window with an empty grid and no logic of its own.
+            // The view model and its bindings come from the XAML.
             InitializeComponent();
         }
     }

@@ -189,15 +189,15 @@ namespace MotorSupport.ZalvaFen
             // time grows with the row count.
             for (int sequenceNo = 0; sequenceNo < MotorData.Count; sequenceNo++)
             {
-                // Reads use unit 1 and a count of 1, whatever AxisAddress holds.
-                var result = await _commModbus.CommFunc03i_Async(1, MotorData[sequenceNo].Address, 1);
+                // Reads the unit in AxisAddress with a count of 1.
+                var result = await _commModbus.CommFunc03i_Async(_axisAddress, MotorData[sequenceNo].Address, 1);
 
                 // Stops at the first failure; rows already read keep their new values and later
                 // rows keep their old ones.
                 if (result.Result != CommModbus_Result.Success)
                 {
                     sw.Stop();
-                    MessageBox.Show($"{result}{System.Environment.NewLine}{sw.ElapsedMilliseconds} ms");
+                    MessageBox.Show($"{result.Result}{System.Environment.NewLine}{sw.ElapsedMilliseconds} ms");
                     return;
                 }
 
