@@ -575,23 +575,21 @@ public class AlarmManage
             return true;
         }
 
+        if (!_alarmDictionary.ContainsKey(alarmId))
+        {
+            var log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod()?.DeclaringType);
+            log.Error("存在しないアラームID : " + alarmId);
+
+            return false; // @ERROR
+        }
+
         // アラーム有りの場合
         var addAction = AlarmAdd(axis, alarmId);
         if (addAction)
         {
-            if (!_alarmDictionary.ContainsKey(alarmId))
-            {
-                var log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod()?.DeclaringType);
-                log.Error("存在しないアラームID : " + alarmId);
-
-                return false; // @ERROR
-            }
-
             ShowAlarm(false); // アラームウィンドウを更新する
         }
 
-        // If the code was already in the list, the dictionary lookup still happens here and throws
-        // when the ID is unknown.
         if (_alarmDictionary[alarmId].Category == 0)
         {
             // 警告アラーム

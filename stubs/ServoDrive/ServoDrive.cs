@@ -12,9 +12,9 @@ using System.Threading;
 namespace MotorSupport.Stubs
 {
 	/// <summary>
-	/// Plain stand-in servo drive. Every slave address 1-247 answers; slave 0 (broadcast) is acted on
-	/// by every slave seen so far and never answered. Status bits: 1000 ready, 1001 in-position,
-	/// 1002 busy, 1004-1007 error code.
+	/// Plain stand-in servo drive. Every slave address 1-247 but SilentSlave answers; slave 0
+	/// (broadcast) is acted on by every slave seen so far and never answered. Status bits: 1000
+	/// ready, 1001 in-position, 1002 busy, 1004-1007 error code.
 	/// </summary>
 	public class ServoDrive : IDisposable
 	{
@@ -39,6 +39,10 @@ namespace MotorSupport.Stubs
 
 		/** @brief 受信・送信フレームの表示先（null なら出さない） */
 		public Action<string> Log;
+		/** @brief このスレーブアドレスへのフレームには何もせず応答しない（0 なら無し） */
+		public volatile int SilentSlave;
+		/** @brief true なら次の応答の CRC を壊して送り、false に戻す */
+		public volatile bool CorruptNextCrc;
 
 		/// <param name="paramFile">parameter-format file (ParamFormat JSON) or board file (BriefBoardParam
 		/// JSON: its format, Param values and special-data formats); null keeps every register 0</param>
@@ -313,6 +317,10 @@ namespace MotorSupport.Stubs
 					}
 					return true;
 				}
+				if (f[0] == SilentSlave)
+				{
+					return true;
+				}
 				reply = Handle(At(f[0]), f);
 			}
 			if (reply != null)
@@ -320,6 +328,11 @@ namespace MotorSupport.Stubs
 				var o = new byte[reply.Length + 2];
 				reply.CopyTo(o, 0);
 				ushort crc = Crc(reply, reply.Length);
+				if (CorruptNextCrc)
+				{
+					CorruptNextCrc = false;
+					crc ^= 0xFFFF;
+				}
 				o[^2] = (byte)crc;
 				o[^1] = (byte)(crc >> 8);
 				_port.Write(o, 0, o.Length);
