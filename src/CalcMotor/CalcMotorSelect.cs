@@ -175,9 +175,8 @@ namespace MotorSupport.CalcMotor
 		{
 			double axisConversion = CalcAxisConversionInertiaRotaryReducer(rotorInertia, reducerInertia, gearRatio, loadInertia);
 			double angularSpeed = CalcMotorMaxSpeedRotaryReducer(gearRatio, maxspeed);
-			// The inertia is scaled by 0.001, then the result is divided by both the acceleration
-			// time and 60.
-			double torque = axisConversion * 0.001 * angularSpeed / accelerationTime / 60.0;
+			// The inertia is scaled by 0.001, then the result is divided by the acceleration time.
+			double torque = axisConversion * 0.001 * angularSpeed / accelerationTime;
 
 			return torque;
 		}
@@ -420,8 +419,6 @@ namespace MotorSupport.CalcMotor
 		{
 			double axisConversion = CalcAxisConversionInertiaBallScerw(tableWeight, loadWeight, pitch, rotorInertia, reducerInertia, ballScrewInertia, gearRatio);
 			double angularSpeed = CalcMotorMaxSpeedBallScrew(pitch, gearRatio, maxspeed);   // [1/s]
-			// Unlike the rotary version, there is no ÷60 here, because angularSpeed is already in
-			// rad/s.
 			double torque = axisConversion * 0.001 * angularSpeed / accelerationTime;
 
 			return torque;

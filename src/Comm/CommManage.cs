@@ -1774,9 +1774,9 @@ namespace MotorSupport.Comm
             double maxtime = 0;
             foreach (var LoopAxis in Csv.seqAxis)
             {
-                if (maxtime < CurrentSequence.SeqTime[LoopAxis.Index].OperationTime)
+                if (maxtime < CurrentSequence.SeqTime[Csv.seqAxis.IndexOf(LoopAxis)].OperationTime)
                 {
-                    maxtime = CurrentSequence.SeqTime[LoopAxis.Index].OperationTime;
+                    maxtime = CurrentSequence.SeqTime[Csv.seqAxis.IndexOf(LoopAxis)].OperationTime;
                 }
             }
 
@@ -1789,7 +1789,7 @@ namespace MotorSupport.Comm
                 foreach (var LoopAxis in Csv.seqAxis)
                 {
                     //タイマー待ち。前回チェック時間+X > 現在の時間　かつ　現在の時間が移動終了時間内
-                    if ((currentTime - startTime) >= (LoopAxis.busyCheckTime + BusyCheckIntervalTime) && (currentTime - startTime) < CurrentSequence.SeqTime[LoopAxis.Index].OperationTime)
+                    if ((currentTime - startTime) >= (LoopAxis.busyCheckTime + BusyCheckIntervalTime) && (currentTime - startTime) < CurrentSequence.SeqTime[Csv.seqAxis.IndexOf(LoopAxis)].OperationTime)
                     {
                         CommManage_RwParameter[] readParam = new CommManage_RwParameter[]
                         {
@@ -1875,7 +1875,7 @@ namespace MotorSupport.Comm
                     {
                         LoopAxis.busy = false;
                         //終了時間をとる BUSYをおとしたときの時間
-                        CurrentSequence.SeqTime[LoopAxis.Index].RealOpertionTime = _actionTimer.ElapsedMilliseconds;
+                        CurrentSequence.SeqTime[Csv.seqAxis.IndexOf(LoopAxis)].RealOpertionTime = _actionTimer.ElapsedMilliseconds;
                     }
                     else
                     {
@@ -1993,9 +1993,9 @@ namespace MotorSupport.Comm
                 foreach (var LoopAxis in Csv.seqAxis)
                 {
                     //位置確認と指定かつ 目的地設定があれば、位置決め完了をチェック
-                    if (CurrentSequence.Info[LoopAxis.Index].pattren != null)
+                    if (CurrentSequence.Info[Csv.seqAxis.IndexOf(LoopAxis)].pattren != null)
                     {
-                        if (CurrentSequence.Info[LoopAxis.Index].pattren.PositioningCheck == true)
+                        if (CurrentSequence.Info[Csv.seqAxis.IndexOf(LoopAxis)].pattren.PositioningCheck == true)
                         {
                             CommManage_RwParameter[] readParam = new CommManage_RwParameter[]
                             {
@@ -2024,7 +2024,7 @@ namespace MotorSupport.Comm
                             else
                             {
                                 //終了時間をとる 位置決め完了したときの時間
-                                CurrentSequence.SeqTime[LoopAxis.Index].RealOpertionTime = _actionTimer.ElapsedMilliseconds;
+                                CurrentSequence.SeqTime[Csv.seqAxis.IndexOf(LoopAxis)].RealOpertionTime = _actionTimer.ElapsedMilliseconds;
                             }
                         }
                     }
@@ -2058,9 +2058,9 @@ namespace MotorSupport.Comm
             long startTime = _actionTimer.ElapsedMilliseconds;
             foreach (var LoopAxis in Csv.seqAxis)
             {
-                if (CurrentSequence.Info[LoopAxis.Index].pattren != null)
+                if (CurrentSequence.Info[Csv.seqAxis.IndexOf(LoopAxis)].pattren != null)
                 {
-                    long restTime = CurrentSequence.SeqTime[LoopAxis.Index].RealOpertionTime + (long)CurrentSequence.Info[LoopAxis.Index].pattren.WaitTime - startTime;
+                    long restTime = CurrentSequence.SeqTime[Csv.seqAxis.IndexOf(LoopAxis)].RealOpertionTime + (long)CurrentSequence.Info[Csv.seqAxis.IndexOf(LoopAxis)].pattren.WaitTime - startTime;
                     if (restTime > maxWaitTime)
                     {
                         maxWaitTime = restTime;

@@ -24,9 +24,7 @@ namespace MotorSupport.MotorConfig
                 if (this._selectType == value)
                     return;
                 this._selectType = value;
-                // The notification carries the field name, not "SelectType", so bindings to
-                // SelectType are not refreshed by it.
-                base.OnPropertyChanged("_selectType");
+                base.OnPropertyChanged("SelectType");
 
                 // Pitch only applies to a ball screw, so the pitch input is enabled only for that
                 // type.

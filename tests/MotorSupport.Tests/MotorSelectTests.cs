@@ -32,7 +32,7 @@ namespace MotorSupport.Tests
 			Assert.Equal(600, _model.GetCalcResultMaxRpm(), 9);
 			Assert.Equal(0.5, _model.GetCalcResultLoadTorque(), 9);
 			double omega = 20 * Math.PI;                    // モータ最大角速度 rad/s
-			double torque = (53 * 0.001 * omega / 100 / 60 + 0.5) / 0.5;
+			double torque = (53 * 0.001 * omega / 100 + 0.5) / 0.5;
 			Assert.Equal(torque, _model.GetCalcResultMaxTorqueWithLoad(), 9);
 			Assert.Equal(2 * Math.PI * torque * 600 / 60, _model.GetCalcResultMaxoutput(), 9);
 
