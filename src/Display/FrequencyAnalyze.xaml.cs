@@ -9,11 +9,19 @@ namespace MotorSupport.Display
     public partial class FrequencyAnalyze : Window
     {
         /// <summary>
-        /// InitializeComponent loads the markup, which currently defines an empty window.
+        /// InitializeComponent loads the markup, which creates the view model.
         /// </summary>
         public FrequencyAnalyze()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Closing this window fires Closed, which frees its slot in WindowManage.
+        /// </summary>
+        private void ButtonClick_Close(object sender, RoutedEventArgs e)
+        {
+            Close();
         }
     }
 }

@@ -890,12 +890,12 @@ namespace MotorSupport.Display
             {
                 ParamManage parammanage = ParamManage.GetInstance();
                 double mtrinf_Jpy = parammanage.GetMotorData(AxisSelected, 0x07DF);
-                // The dB offset is added to the real part of each complex bin, not to a magnitude.
-                // Because the same offset goes into both signals, the Gain2/Gain1 ratio changes.
+                // The dB gain scales each complex bin by 10^(Gain/20). Because the same factor goes
+                // into both signals, the Gain2/Gain1 ratio is unchanged.
                 double Gain = 20 * Math.Log10((1/mtrinf_Jpy));
                 FFTDatas addGainResult = new FFTDatas{
-                    Signal1 = result.Signal1.Select(v => new System.Numerics.Complex(v.Real + Gain, v.Imaginary)).ToArray(),
-                    Signal2 = result.Signal2.Select(v => new System.Numerics.Complex(v.Real + Gain, v.Imaginary)).ToArray()
+                    Signal1 = result.Signal1.Select(v => v * Math.Pow(10, Gain / 20)).ToArray(),
+                    Signal2 = result.Signal2.Select(v => v * Math.Pow(10, Gain / 20)).ToArray()
                 };
                 return addGainResult;
             }

@@ -776,10 +776,8 @@ namespace MotorSupport.TestRun
                         {
                             if (axsisInfo[i].MachineryParam.Type == MachineryType.RotaryReducer)
                             {/**ロータリーリデューサの場合**/
-                                // The move time is read from the motor parameter data at the same
-                                // index as the sequence axis.
                                 var result = CalcMotorProfile.CalcRotaryReducer(
-                                        _paramManage.MotorInfo[i][2210].Data,
+                                        _paramManage.MotorInfo[axsisInfo[i].Index][2210].Data,
                                         x.Info[i].pattren.Maxspeed,
                                         x.Info[i].pattren.AccelerationTime,
                                         move_distance);
@@ -791,7 +789,7 @@ namespace MotorSupport.TestRun
                             else if(axsisInfo[i].MachineryParam.Type == MachineryType.BallScrew)
                             {
                                 var result = CalcMotorProfile.CalcBallScew(
-                                        _paramManage.MotorInfo[i][2210].Data,
+                                        _paramManage.MotorInfo[axsisInfo[i].Index][2210].Data,
                                         x.Info[i].pattren.Maxspeed,
                                         x.Info[i].pattren.AccelerationTime,
                                         move_distance);
@@ -889,7 +887,7 @@ namespace MotorSupport.TestRun
                             if (Math.Abs(move_distance) >= 0.00001)
                             {
                                 profile = CalcMotorProfile.CalcRotaryReducer(
-                                    _paramManage.MotorInfo[idx][2210].Data,
+                                    _paramManage.MotorInfo[axis.Index][2210].Data,
                                     item.Info[idx].pattren.Maxspeed,
                                     item.Info[idx].pattren.AccelerationTime,
                                     move_distance);
@@ -935,7 +933,7 @@ namespace MotorSupport.TestRun
                             if (Math.Abs(move_distance) >= 0.00001)
                             {
                                 profile = CalcMotorProfile.CalcBallScew(
-                                    _paramManage.MotorInfo[idx][2210].Data,
+                                    _paramManage.MotorInfo[axis.Index][2210].Data,
                                     item.Info[idx].pattren.Maxspeed,
                                     item.Info[idx].pattren.AccelerationTime,
                                     move_distance);

@@ -494,18 +494,27 @@ namespace MotorSupport.Stubs
 			}
 		}
 
-		/** @brief 特殊データ 10: 0 にデータ数 512, 1 に 0（成立）, 12 から 256 組の（入力, 出力）= 書かれたチャープ */
+		/** @brief 周波数特性の共振：出力 = ωn²/(s²+2ζωn s+ωn²) × 入力（固有周波数 ResonanceHz, 減衰比 ResonanceZeta） */
+		public double ResonanceHz = 150, ResonanceZeta = 0.1;
+
+		/** @brief 特殊データ 10: 0 にデータ数 512, 1 に 0（成立）, 12 から 256 組の（入力, 出力）= 書かれたチャープとその共振応答 */
 		private void FreqSamples(Slave s)
 		{
 			var r = Area(s, 10);
 			double f0 = Get(r, 10, 4), dt = Get(r, 10, 5) * 0.00005, phase = Get(r, 10, 6) * Math.PI / 180, k = Get(r, 10, 8), amp = Get(r, 10, 10);
+			double wn = 2 * Math.PI * ResonanceHz, y = 0, v = 0, h = dt / 20;
+			double X(double t) => amp * Math.Sin(2 * Math.PI * (f0 * t + k * t * t / 2) + phase);
 			Put(r, 10, 1, 0);
 			Put(r, 10, 0, 512);
 			for (int i = 0; i < 256; i++)
 			{
-				double t = i * dt, x = amp * Math.Sin(2 * Math.PI * (f0 * t + k * t * t / 2) + phase);
-				Put(r, 10, 12 + 4 * i, x);
-				Put(r, 10, 14 + 4 * i, x);
+				Put(r, 10, 12 + 4 * i, X(i * dt));
+				Put(r, 10, 14 + 4 * i, y);
+				for (int j = 0; j < 20; j++)    // 次のサンプルまで半陰的オイラーで積分
+				{
+					v += (wn * wn * (X(i * dt + j * h) - y) - 2 * ResonanceZeta * wn * v) * h;
+					y += v * h;
+				}
 			}
 		}
 	}
