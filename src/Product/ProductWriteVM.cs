@@ -341,7 +341,7 @@ namespace MotorSupport.Product
 		private CommManage_Result CommWrite_IoTable(int axis)
 		{
 			CommManage_RwParameter[] data = _commManage.FromIoTable_ToCommData(axis, _paramManage.IoTableInfo[axis]);
-			CommAreaRw commAreaRw = new CommAreaRw(AxisSelected);
+			CommAreaRw commAreaRw = new CommAreaRw(axis);
 			CommManage_Result result = commAreaRw.WriteExtra(3, data);
 			return result;
 		}

@@ -14,5 +14,10 @@ namespace MotorSupport.ResolverTest
       InitializeComponent();
     }
 
+    private void ButtonClick_Close(object sender, RoutedEventArgs e)
+    {
+      Close();
+    }
+
   }
 }
