@@ -74,6 +74,9 @@ namespace MotorSupport.Tests
 			Assert.Equal(motor.RotorInertia + 10 + 15000 / 25.0, choice.AxisConversionInertia, 9);
 			Assert.Equal(600, choice.MaximumSpeed, 9);
 			Assert.Equal(1, choice.LoadTorque, 9);
+			double maxTorque = (choice.AxisConversionInertia * 0.001 * 20 * Math.PI / 50 + 1) / 0.8;
+			Assert.Equal(maxTorque, choice.MaxTorque, 9);
+			Assert.Equal(2 * Math.PI * maxTorque * 600 / 60, choice.MaxOutput, 9);
 			Assert.Equal(50, choice.AccelerationTime);
 			Assert.Equal((motor.ShowName, motor.RotorInertia, motor.RatedTorque), (choice.MotorSelected.MotorName, choice.MotorSelected.Inertia, choice.MotorSelected.Torque));
 			var pages = MotorSelectPageManage.PageList;
