@@ -37,7 +37,7 @@ namespace MotorSupport.Tests
 
 		private static void WaitFor(Func<bool> done)
 		{
-			for (int i = 0; i < 100 && !done(); i++)
+			for (int i = 0; i < 400 && !done(); i++)
 			{
 				Thread.Sleep(50);
 			}

@@ -139,12 +139,6 @@ namespace MotorSupport.Tests
 
 			// 0x4E/0x4F の列で開始位置 + 2160 度まで進み、通信停止（指令 1）を戻して終わる
 			WaitFor(() => vm.Text2.Contains(Environment.NewLine), 20000);
-			if (vm.Text2.EndsWith(nameof(CommManage_Result.ErrorCommunication)))
-			{
-				// 330 回の応答待ち（各 200 ms）は高負荷の機械では一度切れることがあるので一度だけやり直す
-				vm.Button_TestCp.Execute(null);
-				WaitFor(() => vm.Text2.Contains(Environment.NewLine), 20000);
-			}
 			var lines = vm.Text2.Split(Environment.NewLine);
 			double Degree(string line) => double.Parse(line.Split(' ', StringSplitOptions.RemoveEmptyEntries)[2]);
 			Assert.StartsWith("終了位置 :  ", lines[1]);

@@ -24,6 +24,8 @@ namespace MotorSupport.Tests
 
 		public DriveFixture()
 		{
+			// 応答待ち（200 ms）の間に受信処理のスレッドが足りなくならないよう、少ないコアでもスレッドを先に用意する
+			ThreadPool.SetMinThreads(16, 16);
 			string dir = Path.Combine(Path.GetTempPath(), "motorsupport-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(dir);
 			PortPath = Path.Combine(dir, "app");

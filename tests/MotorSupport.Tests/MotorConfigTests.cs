@@ -34,7 +34,7 @@ namespace MotorSupport.Tests
 		/** @brief 閉じるボタンが有効になるまで待つ（正常終了は 100% まで） */
 		private static void WaitEnd(MotorConfigWriteProgressVM vm)
 		{
-			for (int i = 0; i < 200 && !(vm.ButtonClose_IsEnable && (vm.WriteProgress == 100 || !vm.WriteMsg.EndsWith("正常終了"))); i++)
+			for (int i = 0; i < 400 && !(vm.ButtonClose_IsEnable && (vm.WriteProgress == 100 || !vm.WriteMsg.EndsWith("正常終了"))); i++)
 			{
 				Thread.Sleep(50);
 			}

@@ -84,6 +84,7 @@ namespace MotorSupport.Tests
 		{
 			var vm = new ProjectInfoVM();
 			string first = Path.Combine(_dir, "a.hrprj"), second = Path.Combine(_dir, "b.hrprj");
+			MessageBox.Answer = MessageBoxResult.OK;    // 既存プロジェクトがあれば破棄を確認される
 			FileDialog.Next.Enqueue(first);
 			vm.Button_New.Execute(null);
 			Assert.Equal(("新規作成 - 成功", first), (vm.ActionMsg, vm.ProjectFilePath));
@@ -103,9 +104,10 @@ namespace MotorSupport.Tests
 			Assert.Equal(321, _paramManage.GetMotorData(0, 2006));
 
 			// 読み込み後、ポートが開いていればパラメータをドライブへ同期する
+			MessageBox.Answer = MessageBoxResult.Yes;
 			new MainWindowVM(new MainWindow()).UpdateCommOpen();
 			ParamAutoSync.GetInstance().CheckParamSync();
-			for (int i = 0; i < 100 && !MessageBox.Shown.Contains("パラメータの同期が成功しました。"); i++)
+			for (int i = 0; i < 400 && !MessageBox.Shown.Contains("パラメータの同期が成功しました。"); i++)
 			{
 				Thread.Sleep(50);
 			}

@@ -30,10 +30,10 @@ namespace MotorSupport.Tests
 			_fx.Drive.SetRegister(1, 2001, 3);
 		}
 
-		/** @brief 条件が成り立つまで最大 5 秒待つ */
+		/** @brief 条件が成り立つまで最大 20 秒待つ */
 		private static void Wait(Func<bool> done)
 		{
-			for (int i = 0; i < 250 && !done(); i++)
+			for (int i = 0; i < 1000 && !done(); i++)
 			{
 				Thread.Sleep(20);
 			}

@@ -67,7 +67,7 @@ namespace MotorSupport.Tests
 			Assert.Equal(CommManage_Result.Success, comm.CommandWrite(new[] { new CommManage_RwParameter { Axis = 0, Address = 2202, Data = 45 } }));
 			vm.StartTrace.Execute(null);
 			Assert.Equal("トレース停止", vm.TraceLabelText);
-			for (int i = 0; i < 1000 && _model.GetWaveform_IsStart(); i++)
+			for (int i = 0; i < 1000 && (_model.GetWaveform_IsStart() || Series(vm).Length < 4); i++)
 			{
 				Thread.Sleep(20);
 			}
