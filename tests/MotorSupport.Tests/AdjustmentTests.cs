@@ -35,15 +35,6 @@ namespace MotorSupport.Tests
 			return DriveFixture.AddAxis(slave);
 		}
 
-		private static void WaitFor(Func<bool> done)
-		{
-			for (int i = 0; i < 400 && !done(); i++)
-			{
-				Thread.Sleep(50);
-			}
-			Assert.True(done());
-		}
-
 		private static string[] Alarms() => AlarmManage.GetInstance().Make_AlarmMsg().Select(m => m.KeyNum).ToArray();
 
 		private double Saved2220()
@@ -65,7 +56,7 @@ namespace MotorSupport.Tests
 			Assert.Equal("ステータス :  サーボON", vm.ServoMsg);
 
 			vm.Buttom_InertiaEstimation.Execute(null);
-			WaitFor(() => !vm.InertiaEstimationRunning);
+			Assert.True(DriveFixture.WaitFor(() => !vm.InertiaEstimationRunning));
 			Assert.Equal("ステータス :  イナーシャ推定 完了", vm.InertiaEstimationMsg);
 			Assert.Equal((80, 200), (_fx.Drive.GetRegister(slave, 2006), _fx.Drive.GetRegister(slave, 0x0809)));	// オブザーバ周波数, 位置制御周波数 ×10
 			Assert.Equal(250, vm.EstimatedRotorInertiaRatio);
@@ -99,13 +90,13 @@ namespace MotorSupport.Tests
 			vm.Buttom_Servo.Execute(null);
 			_fx.Drive.SetFloat(slave, 0x0C92, -1);
 			vm.Buttom_InertiaEstimation.Execute(null);
-			WaitFor(() => !vm.InertiaEstimationRunning);
+			Assert.True(DriveFixture.WaitFor(() => !vm.InertiaEstimationRunning));
 			Assert.Equal((failed, false), (vm.InertiaEstimationMsg, vm.UpdateInertiaEnable));
 
 			// ロータイナーシャ未満は 100 %：2220 をロータイナーシャ（2222）に揃える
 			_fx.Drive.SetFloat(slave, 0x0C92, 1e-5f);
 			vm.Buttom_InertiaEstimation.Execute(null);
-			WaitFor(() => !vm.InertiaEstimationRunning);
+			Assert.True(DriveFixture.WaitFor(() => !vm.InertiaEstimationRunning));
 			Assert.Equal(100, vm.EstimatedRotorInertiaRatio);
 			vm.Buttom_InertiaUpdate.Execute(null);
 			Assert.Equal((float)_paramManage.GetMotorData(0, 2222), _fx.Drive.GetFloat(slave, 2220));
@@ -137,10 +128,10 @@ namespace MotorSupport.Tests
 			vm.Buttom_Servo.Execute(null);
 			vm.Buttom_TestRun.Execute(null);
 			Assert.Equal("ステータス :  簡易試運転 実行中", vm.TestRunMsg);
-			WaitFor(() => _fx.Drive.GetFloat(slave, 2202) == 30);	// 往路
-			WaitFor(() => _fx.Drive.GetFloat(slave, 2202) == 0);	// 復路
+			Assert.True(DriveFixture.WaitFor(() => _fx.Drive.GetFloat(slave, 2202) == 30));	// 往路
+			Assert.True(DriveFixture.WaitFor(() => _fx.Drive.GetFloat(slave, 2202) == 0));	// 復路
 			vm.Buttom_TestRun.Execute(null);		// 止める
-			WaitFor(() => vm.TestRunMsg == "ステータス :  簡易試運転 完了");
+			Assert.True(DriveFixture.WaitFor(() => vm.TestRunMsg == "ステータス :  簡易試運転 完了"));
 
 			vm.Buttom_Servo.Execute(null);
 			vm.Buttom_Save.Execute(null);
@@ -183,7 +174,7 @@ namespace MotorSupport.Tests
 			vm.RlsSensorSelected = 6;
 			vm.DogSensorSelected = 2;
 			vm.Buttom_SensorConfig.Execute(null);
-			WaitFor(() => vm.SensorConfigMsg == Saved);
+			Assert.True(DriveFixture.WaitFor(() => vm.SensorConfigMsg == Saved));
 
 			var read = new[] { 2087, 2075, 2076, 2077 }.Select(a => new CommManage_RwParameter { Axis = axis, Address = a }).ToArray();
 			Assert.Equal(CommManage_Result.Success, CommManage.GetInstance().CommandRead(read));
@@ -202,7 +193,7 @@ namespace MotorSupport.Tests
 			vm.PulseFilter = 50;
 			vm.PulseRatio = 1000;
 			vm.Buttom_ModeConfig.Execute(null);
-			WaitFor(() => vm.ModeConfigMsg == Saved);
+			Assert.True(DriveFixture.WaitFor(() => vm.ModeConfigMsg == Saved));
 			Assert.Equal(42241, _fx.Drive.GetRegister(slave, 2086));		// ドライバリセット
 
 			var read = new[] { 2001, 2080, 2081, 2082, 2083 }.Select(a => new CommManage_RwParameter { Axis = axis, Address = a }).ToArray();
@@ -218,7 +209,7 @@ namespace MotorSupport.Tests
 			var mode = new ModeConfigVM();
 			mode.ModeSelected = 1;		// Modbus指令 / 速度制御
 			mode.Buttom_ModeConfig.Execute(null);
-			WaitFor(() => mode.ModeConfigMsg == Saved);
+			Assert.True(DriveFixture.WaitFor(() => mode.ModeConfigMsg == Saved));
 			Assert.Equal((2, 0), (_fx.Drive.GetRegister(slave, 2001), _fx.Drive.GetRegister(slave, 2080)));
 
 			// サーボ ON のままでは書き込まない

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Concurrent;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -27,17 +26,6 @@ namespace MotorSupport.Tests
 		{
 			ParamManage.GetInstance().InitProject();
 			DriveFixture.AddAxis(slave);
-		}
-
-		/** @brief 非同期の完了を最大 ms ミリ秒待つ */
-		private static void WaitFor(Func<bool> done, int ms = 5000)
-		{
-			var sw = Stopwatch.StartNew();
-			while (!done() && sw.ElapsedMilliseconds < ms)
-			{
-				Thread.Sleep(10);
-			}
-			Assert.True(done());
 		}
 
 		private static string TempDir()
@@ -138,7 +126,7 @@ namespace MotorSupport.Tests
 			Assert.Equal("開始位置 :  90.000 度", vm.Text2.Split(Environment.NewLine)[0]);
 
 			// 0x4E/0x4F の列で開始位置 + 2160 度まで進み、通信停止（指令 1）を戻して終わる
-			WaitFor(() => vm.Text2.Contains(Environment.NewLine), 20000);
+			Assert.True(DriveFixture.WaitFor(() => vm.Text2.Contains(Environment.NewLine), 20000));
 			var lines = vm.Text2.Split(Environment.NewLine);
 			double Degree(string line) => double.Parse(line.Split(' ', StringSplitOptions.RemoveEmptyEntries)[2]);
 			Assert.StartsWith("終了位置 :  ", lines[1]);
@@ -180,7 +168,7 @@ namespace MotorSupport.Tests
 			var vm = new PreParamListVM { AxisAddress = "46" };
 			vm.ReadButton.Execute(null);
 
-			WaitFor(() => System.Windows.MessageBox.Shown.Count > 0);
+			Assert.True(DriveFixture.WaitFor(() => System.Windows.MessageBox.Shown.Count > 0));
 			Assert.EndsWith(" ms", System.Windows.MessageBox.Shown[0]);
 			Assert.Equal(Enumerable.Range(2000, 16), vm.MotorData.Select(r => r.Address));
 			Assert.Equal(Enumerable.Range(100, 16), vm.MotorData.Select(r => r.DataI));
@@ -198,7 +186,7 @@ namespace MotorSupport.Tests
 			try
 			{
 				vm.ReadButton.Execute(null);
-				WaitFor(() => System.Windows.MessageBox.Shown.Count > 0);
+				Assert.True(DriveFixture.WaitFor(() => System.Windows.MessageBox.Shown.Count > 0));
 			}
 			finally
 			{
@@ -359,12 +347,12 @@ namespace MotorSupport.Tests
 			vm.Button_WaveformStart.Execute(null);
 			Assert.Equal("[Waveform start]  Success", vm.TestResult);
 			// 取り込みが走り出すまで中止を繰り返す
-			WaitFor(() =>
+			Assert.True(DriveFixture.WaitFor(() =>
 			{
 				vm.Button_WaveformCancel.Execute(null);
 				Thread.Sleep(20);
 				return results.Any(r => r.StartsWith("[Waveform finish]"));
-			});
+			}));
 			Assert.StartsWith("[Waveform finish] Cancel", results.Single(r => r.StartsWith("[Waveform finish]")));
 		}
 

@@ -63,6 +63,17 @@ namespace MotorSupport.Tests
 			return paramManage.AxisInfo.Count - 1;
 		}
 
+		/** @brief 条件が成り立つまで最大 ms ミリ秒待ち、成り立てば true */
+		public static bool WaitFor(Func<bool> done, int ms = 20000)
+		{
+			var watch = Stopwatch.StartNew();
+			while (!done() && watch.ElapsedMilliseconds < ms)
+			{
+				Thread.Sleep(20);
+			}
+			return done();
+		}
+
 		public void Dispose()
 		{
 			CommManage.GetInstance().Close();

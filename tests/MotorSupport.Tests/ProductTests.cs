@@ -1,8 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Microsoft.Win32;
 using MotorSupport.Comm;
 using MotorSupport.Param;
@@ -28,21 +26,6 @@ namespace MotorSupport.Tests
 			FileDialog.Next.Clear();
 		}
 
-		/** @brief 条件が成り立つまで最大 timeout ms 待つ */
-		private static bool WaitFor(Func<bool> condition, int timeout = 20000)
-		{
-			var watch = Stopwatch.StartNew();
-			while (!condition())
-			{
-				if (watch.ElapsedMilliseconds > timeout)
-				{
-					return false;
-				}
-				Thread.Sleep(20);
-			}
-			return true;
-		}
-
 		[Fact]
 		public void ProductWriteRunsTheWholeSequence()
 		{
@@ -58,7 +41,7 @@ namespace MotorSupport.Tests
 
 			var vm = new ProductWriteVM();
 			vm.Buttom_Write.Execute(null);
-			WaitFor(() => vm.WriteProgress == 100);           // 終わりは RunFlag を下ろした後に 100
+			DriveFixture.WaitFor(() => vm.WriteProgress == 100);           // 終わりは RunFlag を下ろした後に 100
 
 			Assert.Equal(("ステータス :  成功", 100), (vm.WriteMsg, vm.WriteProgress));
 			Assert.Equal((3.0f, 7, 2), (drive.GetFloat(slave, 2218), drive.GetRegister(slave, 2014), drive.GetRegister(slave, 2080)));
@@ -101,12 +84,12 @@ namespace MotorSupport.Tests
 			string file = Path.Combine(_dir, "backup.hrbk");
 			FileDialog.Next.Enqueue(file);
 			vm.Buttom_Read.Execute(null);
-			Assert.True(WaitFor(() => vm.ReadMsg == "ステータス :  成功"));
+			Assert.True(DriveFixture.WaitFor(() => vm.ReadMsg == "ステータス :  成功"));
 
 			vm.AxisSelected = 1;
 			FileDialog.Next.Enqueue(file);
 			vm.Buttom_Write.Execute(null);
-			Assert.True(WaitFor(() => vm.WriteMsg == "ステータス :  成功"));
+			Assert.True(DriveFixture.WaitFor(() => vm.WriteMsg == "ステータス :  成功"));
 
 			// 書き込める全パラメータ（float は 2 語）
 			foreach (var p in _paramManage.MotorInfo[0].Values.Where(p => (p.Type & (PType.UShortRw | PType.ShortRw | PType.FloatRw)) != 0 && !p.IsCommand))
@@ -135,7 +118,7 @@ namespace MotorSupport.Tests
 			var vm = new ProductBackupVM();
 			FileDialog.Next.Enqueue(file);
 			vm.Buttom_Write.Execute(null);
-			Assert.True(WaitFor(() => vm.WriteMsg == "ステータス :  失敗"));
+			Assert.True(DriveFixture.WaitFor(() => vm.WriteMsg == "ステータス :  失敗"));
 			Assert.Equal(444, _fx.Drive.GetRegister(23, 2006));
 			Assert.Single(_paramManage.AxisInfo);
 		}

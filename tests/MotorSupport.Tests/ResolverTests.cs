@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -33,21 +32,6 @@ namespace MotorSupport.Tests
 			_fx = fx;
 			_paramManage.InitProject();
 			FileDialog.Next.Clear();
-		}
-
-		/** @brief 条件が成り立つまで最大 timeout ms 待つ */
-		private static bool WaitFor(Func<bool> condition, int timeout = 20000)
-		{
-			var watch = Stopwatch.StartNew();
-			while (!condition())
-			{
-				if (watch.ElapsedMilliseconds > timeout)
-				{
-					return false;
-				}
-				Thread.Sleep(20);
-			}
-			return true;
 		}
 
 		/** @brief 調整結果（特殊データ 4 の位相・振幅・ゲイン）をドライブに置く */
@@ -130,7 +114,7 @@ namespace MotorSupport.Tests
 			FileDialog.Next.Enqueue(csv);
 
 			vm.Buttom_Run.Execute(null);
-			Assert.True(WaitFor(() => !vm.IsRun && !vm.RunMsg.Contains("実行中")));
+			Assert.True(DriveFixture.WaitFor(() => !vm.IsRun && !vm.RunMsg.Contains("実行中")));
 			Assert.Equal("ステータス : 完了", vm.RunMsg);
 
 			// (max - min) / (max + min) [rad] を度で
@@ -187,7 +171,7 @@ namespace MotorSupport.Tests
 			string csv = Path.Combine(_dir, "mntout.csv");
 			FileDialog.Next.Enqueue(csv);
 			vm.Buttom_Watch.Execute(null);
-			Assert.True(WaitFor(() => !vm.WatchRunning));
+			Assert.True(DriveFixture.WaitFor(() => !vm.WatchRunning));
 			Assert.Equal("ステータス :  測定完了", vm.WatchMsg);
 
 			// 100 度から 1 極対（360 / 2015 = 90 度）の境目 90 度へ戻り、30 度ずつ 3 点
@@ -203,9 +187,9 @@ namespace MotorSupport.Tests
 			vm.WatchDivision = 1000;
 			FileDialog.Next.Enqueue(cancelled);
 			vm.Buttom_Watch.Execute(null);
-			Assert.True(WaitFor(() => vm.WatchMsg.Contains("実行中")));
+			Assert.True(DriveFixture.WaitFor(() => vm.WatchMsg.Contains("実行中")));
 			vm.Buttom_Watch.Execute(null);
-			Assert.True(WaitFor(() => !vm.WatchRunning));
+			Assert.True(DriveFixture.WaitFor(() => !vm.WatchRunning));
 			Assert.Equal("ステータス :  Cancel", vm.WatchMsg);
 			Assert.False(File.Exists(cancelled));
 		}

@@ -30,16 +30,6 @@ namespace MotorSupport.Tests
 			_fx.Drive.SetRegister(1, 2001, 3);
 		}
 
-		/** @brief 条件が成り立つまで最大 20 秒待つ */
-		private static void Wait(Func<bool> done)
-		{
-			for (int i = 0; i < 1000 && !done(); i++)
-			{
-				Thread.Sleep(20);
-			}
-			Assert.True(done());
-		}
-
 		private static string[] Alarms() => AlarmManage.GetInstance().Make_AlarmMsg().Select(m => m.KeyNum).ToArray();
 
 		[Fact]
@@ -62,7 +52,7 @@ namespace MotorSupport.Tests
 			vm.DetectedTime = 2.5;
 			vm.DetectedRange = 7;
 			vm.Buttom_OriginReturnTest.Execute(null);
-			Wait(() => !vm.OriginReturnRunning);
+			Assert.True(DriveFixture.WaitFor(() => !vm.OriginReturnRunning));
 
 			Assert.Equal("ステータス :  原点復帰 完了", vm.OriginReturnMsg);
 			Assert.Equal(45.0, vm.LocationInfo);
@@ -89,7 +79,7 @@ namespace MotorSupport.Tests
 			vm.DistanceDesignationSelected = 0;
 			vm.OperationDistance = 90;
 			vm.Buttom_PtpRun.Execute(null);
-			Wait(() => !vm.PtpTestRunning);
+			Assert.True(DriveFixture.WaitFor(() => !vm.PtpTestRunning));
 			Assert.Equal("ステータス :  PTPテスト 完了", vm.PtpTestMsg);
 			Assert.Equal(90, vm.EndLocation, 3);
 			Assert.Equal(120f, _fx.Drive.GetFloat(1, 2224));
@@ -98,7 +88,7 @@ namespace MotorSupport.Tests
 			vm.DistanceDesignationSelected = 1;
 			vm.OperationDistance = 30;
 			vm.Buttom_PtpRun.Execute(null);
-			Wait(() => !vm.PtpTestRunning);
+			Assert.True(DriveFixture.WaitFor(() => !vm.PtpTestRunning));
 			Assert.Equal("ステータス :  PTPテスト 完了", vm.PtpTestMsg);
 			Assert.Equal(90, vm.StartLocation, 3);
 			Assert.Equal(120, vm.EndLocation, 3);
@@ -162,7 +152,7 @@ namespace MotorSupport.Tests
 
 			vm.Button_PtpRun.Execute(null);
 			Assert.Equal("ステータス :  PTPブロック動作 実行中", vm.PtpBlockMsg);
-			Wait(() => vm.PtpBlockButtonText == "PTPブロック動作 実行");
+			Assert.True(DriveFixture.WaitFor(() => vm.PtpBlockButtonText == "PTPブロック動作 実行"));
 			Assert.Equal("ステータス :  PTPブロック動作 完了", vm.PtpBlockMsg);
 			// 行 1（軸1 絶対 90）の後に行 2（相対 -30）：60。軸2 は行 1 の 45 のまま
 			Assert.Equal(60f, _fx.Drive.GetFloat(1, 2202), 3);
@@ -196,7 +186,7 @@ namespace MotorSupport.Tests
 			vm.Button_Servo.Execute(null);
 			vm.Button_PtpRun.Execute(null);
 			// 表の 1 番目の軸はプロジェクトの 2 番目（軸番号 1）
-			Wait(() => vm.PtpBlockButtonText == "PTPブロック動作 実行");
+			Assert.True(DriveFixture.WaitFor(() => vm.PtpBlockButtonText == "PTPブロック動作 実行"));
 			Assert.Equal("ステータス :  PTPブロック動作 完了", vm.PtpBlockMsg);
 			Assert.Equal(33f, _fx.Drive.GetFloat(2, 2202), 3);
 			Assert.Equal(0f, _fx.Drive.GetFloat(1, 2202));
@@ -241,14 +231,14 @@ namespace MotorSupport.Tests
 			try
 			{
 				Assert.Equal("ステータス :  速度指令 実行中", vm.OperationMsg);
-				Wait(() => Math.Abs(vm.DetectionSpeed - 150) < 0.01);
+				Assert.True(DriveFixture.WaitFor(() => Math.Abs(vm.DetectionSpeed - 150) < 0.01));
 				Assert.Equal(3, _fx.Drive.GetRegister(1, 2067));
 				Assert.Equal(800f, _fx.Drive.GetFloat(1, 2230));
 			}
 			finally
 			{
 				vm.Buttom_OperationStop.Execute(null);
-				Wait(() => vm.OperationMsg == "ステータス :  速度指令 停止");
+				Assert.True(DriveFixture.WaitFor(() => vm.OperationMsg == "ステータス :  速度指令 停止"));
 			}
 			Assert.Equal(0f, _fx.Drive.GetFloat(1, 2206));
 			Assert.Equal(0, vm.DetectionSpeed);
@@ -273,7 +263,7 @@ namespace MotorSupport.Tests
 			vm.RecordNum = 3;
 
 			vm.Buttom_DataWrite.Execute(null);
-			Wait(() => vm.MsgDataWrite == "ステータス :  成功");
+			Assert.True(DriveFixture.WaitFor(() => vm.MsgDataWrite == "ステータス :  成功"));
 			Assert.Equal(3, _fx.Drive.GetSpecial(1, 3, 0));
 			Assert.Equal(123.5f, _fx.Drive.GetSpecialFloat(1, 3, 10));
 			Assert.Equal(50f, _fx.Drive.GetSpecialFloat(1, 3, 12));
@@ -285,7 +275,7 @@ namespace MotorSupport.Tests
 			vm.DataList[0].Position = 0;
 			vm.RecordNum = 7;
 			vm.Buttom_DataRead.Execute(null);
-			Wait(() => vm.MsgDataRead == "ステータス :  成功");
+			Assert.True(DriveFixture.WaitFor(() => vm.MsgDataRead == "ステータス :  成功"));
 			Assert.Equal(3, vm.RecordNum);
 			Assert.Equal(new[] { 123.5, -20, 90 }, vm.DataList.Take(3).Select(d => d.Position));
 			Assert.Equal((50.0, 40, 300, 1, 1), (vm.DataList[0].Speed, vm.DataList[0].AccelerationTime, vm.DataList[0].WaitTime, vm.DataList[0].NumNext, vm.DataList[0].PositionMethod));
