@@ -221,16 +221,15 @@ namespace MotorSupport.Comm
             List<CommManage_RwParameter> param = new();
             foreach (var item in locationList)
             {
-                // Unlike WriteNormal, pass-through entries are sent too, and there is no
-                // command-ID filter.
+                // Unlike WriteNormal, there is no command-ID filter.
                 if ((item.Type & (PType.UShortRw | PType.ShortRw | PType.FloatRw)) != 0   // 通過÷or読み書き可能
                     )
                 {
                     param.Add(new CommManage_RwParameter(){ Axis = _axisTarget, Address = item.Address, Data = item.Data });
                 }
             }
-            // Reached when no entry, whether from the format or the file, carries a pass or
-            // read/write flag.
+            // Reached when no entry, whether from the format or the file, carries a read/write
+            // flag.
             if (param.Count == 0)
             {
                 fileErrorMsg = "Error - 書き込みデータがない";
