@@ -102,11 +102,13 @@ namespace MotorSupport.Tests
 			Assert.Equal((float)_paramManage.GetMotorData(0, 2222), _fx.Drive.GetFloat(slave, 2220));
 
 			// ポートが閉じていれば推定もサーボ切替もしない
-			CommManage.GetInstance().Close();
-			vm.Buttom_InertiaEstimation.Execute(null);
-			vm.Buttom_Servo.Execute(null);
-			string[] alarms = Alarms();
-			_fx.Open();
+			string[] alarms = null;
+			_fx.WhileClosed(() =>
+			{
+				vm.Buttom_InertiaEstimation.Execute(null);
+				vm.Buttom_Servo.Execute(null);
+				alarms = Alarms();
+			});
 			Assert.Equal(failed, vm.InertiaEstimationMsg);
 			Assert.Equal("ステータス :  サーボON", vm.ServoMsg);
 			Assert.Contains("E201", alarms);
@@ -155,10 +157,12 @@ namespace MotorSupport.Tests
 			Assert.Equal(("ステータス :  -", false), (vm.TestRunMsg, vm.TestRunning));
 
 			// ポートが閉じていれば書き込まない
-			CommManage.GetInstance().Close();
-			vm.Buttom_ConfigWrite.Execute(null);
-			string[] alarms = Alarms();
-			_fx.Open();
+			string[] alarms = null;
+			_fx.WhileClosed(() =>
+			{
+				vm.Buttom_ConfigWrite.Execute(null);
+				alarms = Alarms();
+			});
 			Assert.Equal("ステータス :  -", vm.ConfigWriteMsg);
 			Assert.Contains("E201", alarms);
 		}

@@ -51,15 +51,10 @@ namespace MotorSupport.Tests
 			drive.SetRegister(1, 3010, 0);
 
 			// ポートが閉じていればポートのアラーム
-			CommManage.GetInstance().Close();
-			try
+			_fx.WhileClosed(() =>
 			{
 				Assert.Equal(new[] { "E201 ツール COMポートエラー 軸1 (#1)" }, Check(vm));
-			}
-			finally
-			{
-				_fx.Open();
-			}
+			});
 		}
 
 		/** @brief アラーム確認ボタンの後、WindowManage.MainWindow_UpdateAlarm と同じく一覧を作り直す（代役の WindowManage は何もしない） */

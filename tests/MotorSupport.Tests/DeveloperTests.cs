@@ -140,19 +140,14 @@ namespace MotorSupport.Tests
 		{
 			NewProject(45);
 			var vm = new TrialEtcVM();
-			CommManage.GetInstance().Close();
-			try
+			_fx.WhileClosed(() =>
 			{
 				vm.Button_UtilityServo.Execute(null);
 				Assert.Equal("失敗", vm.Text2);
 				// 開始位置が読めなければ動かさず、表示もそのまま
 				vm.Button_TestCp.Execute(null);
 				Assert.Equal("失敗", vm.Text2);
-			}
-			finally
-			{
-				_fx.Open();
-			}
+			});
 		}
 
 		// ---- PreParamList ----
@@ -182,16 +177,11 @@ namespace MotorSupport.Tests
 			Assert.Equal("1", vm.AxisAddress);
 
 			System.Windows.MessageBox.Shown.Clear();
-			CommManage.GetInstance().Close();
-			try
+			_fx.WhileClosed(() =>
 			{
 				vm.ReadButton.Execute(null);
 				Assert.True(DriveFixture.WaitFor(() => System.Windows.MessageBox.Shown.Count > 0));
-			}
-			finally
-			{
-				_fx.Open();
-			}
+			});
 			// 結果の種類を表示し、読めなかった行は 0 のまま
 			Assert.StartsWith("ErrorClosed" + Environment.NewLine, System.Windows.MessageBox.Shown[0]);
 			Assert.All(vm.MotorData, r => Assert.Equal(0, r.DataI));
@@ -369,18 +359,13 @@ namespace MotorSupport.Tests
 			Assert.Equal(0, _fx.Drive.GetSpecial(50, 1, 0));
 			Assert.Equal(8, _fx.Drive.GetSpecial(50, 1, 3));
 
-			CommManage.GetInstance().Close();
-			try
+			_fx.WhileClosed(() =>
 			{
 				vm.Button_Read.Execute(null);
 				Assert.StartsWith("ErrorClosed", vm.TestResult);
 				vm.Button_WaveformStart.Execute(null);
 				Assert.Equal("[Waveform start]  ErrorClosed", vm.TestResult);
-			}
-			finally
-			{
-				_fx.Open();
-			}
+			});
 		}
 
 		// ---- StyleTrial ----

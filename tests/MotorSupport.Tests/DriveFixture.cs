@@ -63,6 +63,20 @@ namespace MotorSupport.Tests
 			return paramManage.AxisInfo.Count - 1;
 		}
 
+		/** @brief ポートを閉じて action を行い、成否にかかわらず開き直す */
+		public void WhileClosed(Action action)
+		{
+			CommManage.GetInstance().Close();
+			try
+			{
+				action();
+			}
+			finally
+			{
+				Open();
+			}
+		}
+
 		/** @brief 条件が成り立つまで最大 ms ミリ秒待ち、成り立てば true */
 		public static bool WaitFor(Func<bool> done, int ms = 20000)
 		{

@@ -82,9 +82,7 @@ namespace MotorSupport.Tests
 			Assert.False(vm.FreqAnalysisEnable);
 			Assert.Contains(AlermManage.GetInstance().CurrentAlermInfo, a => a.Contents == "速度過大");
 
-			CommManage.GetInstance().Close();
-			vm.Button_Servo.Execute(null);
-			_fx.Open();
+			_fx.WhileClosed(() => vm.Button_Servo.Execute(null));
 			Assert.False(_fx.Drive.GetCoil(Slave, 2));
 			Assert.Contains(AlermManage.GetInstance().CurrentAlermInfo, a => a.Contents == "COMポート未接続");
 		}

@@ -109,17 +109,12 @@ namespace MotorSupport.Tests
 			new MotorConfigMotorSettingVM();                    // 先頭のモータを選ぶ
 
 			// ポートが閉じている
-			MotorConfigWriteProgressVM vm;
-			CommManage.GetInstance().Close();
-			try
+			MotorConfigWriteProgressVM vm = null;
+			_fx.WhileClosed(() =>
 			{
 				vm = StartWrite(slave, "X軸");
 				WaitEnd(vm);
-			}
-			finally
-			{
-				_fx.Open();
-			}
+			});
 			Assert.Equal(("パラメータ書き込み 失敗", "エラー：ErrorClosed", false), (vm.WriteMsg, vm.WriteGuide, vm.WriteSuccess));
 			Assert.Empty(paramManage.AxisInfo);
 

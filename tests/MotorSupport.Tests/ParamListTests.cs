@@ -111,12 +111,13 @@ namespace MotorSupport.Tests
 			Assert.Equal(612, drive.GetRegister(Slave, 2006));
 
 			// ポートが閉じていれば警報を出し、結果は ErrorClosed
-			CommManage.GetInstance().Close();
-			int shown = WindowManage.GetInstance().ShowAlermCount;
-			vm.Menu_WriteAll.Execute(null);
-			Assert.Contains("ErrorClosed", vm.StatusMessage);
-			Assert.Equal(shown + 1, WindowManage.GetInstance().ShowAlermCount);
-			_fx.Open();
+			_fx.WhileClosed(() =>
+			{
+				int shown = WindowManage.GetInstance().ShowAlermCount;
+				vm.Menu_WriteAll.Execute(null);
+				Assert.Contains("ErrorClosed", vm.StatusMessage);
+				Assert.Equal(shown + 1, WindowManage.GetInstance().ShowAlermCount);
+			});
 			Assert.Equal(612, drive.GetRegister(Slave, 2006));
 		}
 	}

@@ -55,9 +55,7 @@ namespace MotorSupport.Tests
 		{
 			DriveFixture.AddAxis(21);
 			var vm = new ProductWriteVM();
-			CommManage.GetInstance().Close();
-			vm.Buttom_Write.Execute(null);
-			_fx.Open();
+			_fx.WhileClosed(() => vm.Buttom_Write.Execute(null));
 			Assert.Equal("ステータス :  通信エラー", vm.WriteMsg);
 			Assert.False(vm.RunFlag);
 			Assert.Single(_paramManage.AxisInfo);

@@ -326,18 +326,13 @@ namespace MotorSupport.Tests
 			Assert.Equal("ステータス :  -", io.MsgDataWrite);
 
 			// ポートが閉じていれば原点復帰は始まらない（E201）
-			CommManage.GetInstance().Close();
-			try
+			_fx.WhileClosed(() =>
 			{
 				var origin = new OriginReturnTestVM();
 				origin.Buttom_OriginReturnTest.Execute(null);
 				Assert.False(origin.OriginReturnRunning);
 				Assert.Contains("E201", Alarms());
-			}
-			finally
-			{
-				_fx.Open();
-			}
+			});
 		}
 	}
 }

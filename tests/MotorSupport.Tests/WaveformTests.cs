@@ -104,17 +104,12 @@ namespace MotorSupport.Tests
 			ParamManage.GetInstance().InitProject();
 			DriveFixture.AddAxis(1);
 			var vm = new WaveformMainVM();
-			CommManage.GetInstance().Close();
-			try
+			_fx.WhileClosed(() =>
 			{
 				vm.StartTrace.Execute(null);
 				Assert.False(_model.GetWaveform_IsStart());
 				Assert.Equal("トレース開始", vm.TraceLabelText);
-			}
-			finally
-			{
-				_fx.Open();
-			}
+			});
 		}
 	}
 }
