@@ -243,8 +243,8 @@ namespace MotorSupport
 					AddDeleteMarkColor = "Red",
 				});
 			}
-			// With no axes a single blank row is still shown, so the list always has a last row
-			// for AddDeleteExecution to treat as "add".
+			// With no axes a single blank row is still shown, for AddDeleteExecution to treat as
+			// "add".
 			if (tmpSrc.Count == 0)
 			{
 				tmpSrc.Add(new MainWindowVM_AxisInfo()
@@ -266,9 +266,7 @@ namespace MotorSupport
 			AxisSelected = -1;
 		}
 		/// <summary>
-		/// The last row of AxisSource means add and any other row means delete, e.g. with 3 rows
-		/// index 2 adds and 0 or 1 deletes. With axes present every row is an axis, so the last
-		/// axis opens the add dialog instead of delete.
+		/// Every axis row deletes its axis; only the blank row of a project with no axis adds.
 		/// </summary>
 		public void AddDeleteExecution()
 		{
@@ -285,7 +283,7 @@ namespace MotorSupport
 			if (AxisSelected < AxisSource.Count)
 			{
 				//
-				if (AxisSelected == (AxisSource.Count - 1))
+				if (_paramManage.AxisInfo.Count == 0)
 				{
 					//追加
 					AddAxis();

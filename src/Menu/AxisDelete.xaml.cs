@@ -75,16 +75,15 @@ namespace MotorSupport.Menu
             ParamManage paramMng = ParamManage.GetInstance();
 
             ObservableCollection<ComboBoxBase> comboBoxList = new ObservableCollection<ComboBoxBase>();
-            // Starts at 1, so axis 0 is never offered for deletion. Each Id is the AxisInfo index,
-            // shown as three digits, for example "003：".
-            for (int i = 1; i < paramMng.AxisInfo.Count; i++)
+            // Each Id is the AxisInfo index, shown as three digits, for example "003：".
+            for (int i = 0; i < paramMng.AxisInfo.Count; i++)
             {
                 string id = string.Format("{0:D3}", i) + "：";
                 comboBoxList.Add(new ComboBoxBase() { Id = i, Description = id + paramMng.AxisInfo[i].ShowName });
             }
             AxisShowNameSource = comboBoxList;
-            // Should be an index from 1 up, so the combo box finds a matching Id. A value with no
-            // match leaves nothing shown as selected.
+            // An AxisInfo index, so the combo box finds a matching Id. A value with no match leaves
+            // nothing shown as selected.
             AxisShowNameSelected = selectedAxis;
 
             // スレーブアドレスの表示

@@ -140,6 +140,13 @@ namespace MotorSupport.Tests
 			Assert.Equal(3, _paramManage.GetMotorData(1, 2019));
 			Assert.Equal(9, _paramManage.IoTableInfo[1].RecordNum);
 			Assert.False(_paramManage.DeleteMotor(2));
+
+			// 主画面: 最後の軸の行の✖も、その軸の削除画面を開く
+			var vm = new MainWindowVM(new MainWindow());
+			AxisDelete.Opened = null;
+			vm.AxisSelected = 1;
+			vm.AddDeleteExec.Execute(null);
+			Assert.Equal(1, AxisDelete.Opened);
 		}
 	}
 }

@@ -29,7 +29,7 @@ namespace MotorSupport
 namespace MotorSupport.Menu
 {
 	public class AxisAdd : Tests.WindowDouble { }
-	public class AxisDelete : Tests.WindowDouble { public AxisDelete(int axis) { } }
+	public class AxisDelete : Tests.WindowDouble { public static int? Opened; public AxisDelete(int axis) { Opened = axis; } }
 }
 
 namespace MotorSupport.MotorSelect
