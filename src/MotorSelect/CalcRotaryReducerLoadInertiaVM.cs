@@ -228,9 +228,9 @@ namespace MotorSupport.MotorSelect
                         SetProperty(ref _columnDiameter, value);
                         break;
                     case LoadShape.Cylinder:
-                        // Param1 is labelled outer diameter but is stored to innerDiamenter,
-                        // matching the crossed load in the constructor.
-                        data.rotaryReducer.loadInertia.cylinder.innerDiamenter = value;
+                        // Param1 is labelled outer diameter and is stored to outerDiameter, the
+                        // field the constructor loads it from.
+                        data.rotaryReducer.loadInertia.cylinder.outerDiameter = value;
                         SetProperty(ref _cylinderInnerDiameter, value);
                         break;
                     case LoadShape.Cube:
@@ -267,9 +267,8 @@ namespace MotorSupport.MotorSelect
                         SetProperty(ref _columnDiameter, value);
                         break;
                     case LoadShape.Cylinder:
-                        // Param2 is labelled inner diameter and is stored to outerDiameter, the
-                        // reverse of Param1.
-                        data.rotaryReducer.loadInertia.cylinder.outerDiameter = value;
+                        // Param2 is labelled inner diameter and is stored to innerDiamenter.
+                        data.rotaryReducer.loadInertia.cylinder.innerDiamenter = value;
                         SetProperty(ref _cylinderOuterDiameter, value);
                         break;
                     case LoadShape.Cube:

@@ -37,6 +37,13 @@ namespace MotorSupport.Tests
 			new MotorSelectPageMechanismVM().RotaryReducer.Execute(null);
 			var condition = new MotorSelectPageRotaryReducerConditionVM();
 
+			// 負荷イナーシャ計算：中空円筒の外径・内径は開き直しても同じ欄に出る
+			var cylinder = new CalcRotaryReducerLoadInertiaVM { CylinderChecked = true };
+			cylinder.Param1TextBox = 250;
+			cylinder.Param2TextBox = 90;
+			cylinder = new CalcRotaryReducerLoadInertiaVM { CylinderChecked = true };
+			Assert.Equal((250.0, 90.0), (cylinder.Param1TextBox, cylinder.Param2TextBox));
+
 			// 負荷イナーシャ計算：直方体 60×120 mm, 10 kg → 10·(60²+120²)/12
 			MotorSelectPageManage.calcRotaryReducerLoadInertia = new CalcRotaryReducerLoadInertia();
 			var inertia = new CalcRotaryReducerLoadInertiaVM { CubeChecked = true };
