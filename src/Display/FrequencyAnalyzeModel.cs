@@ -890,11 +890,11 @@ namespace MotorSupport.Display
             {
                 ParamManage parammanage = ParamManage.GetInstance();
                 double mtrinf_Jpy = parammanage.GetMotorData(AxisSelected, 0x07DF);
-                // The dB gain scales each complex bin by 10^(Gain/20). Because the same factor goes
-                // into both signals, the Gain2/Gain1 ratio is unchanged.
+                // The dB gain scales each complex bin of the response (Signal2) by 10^(Gain/20),
+                // so the Gain2/Gain1 ratio moves by Gain dB.
                 double Gain = 20 * Math.Log10((1/mtrinf_Jpy));
                 FFTDatas addGainResult = new FFTDatas{
-                    Signal1 = result.Signal1.Select(v => v * Math.Pow(10, Gain / 20)).ToArray(),
+                    Signal1 = result.Signal1,
                     Signal2 = result.Signal2.Select(v => v * Math.Pow(10, Gain / 20)).ToArray()
                 };
                 return addGainResult;
@@ -1022,8 +1022,7 @@ namespace MotorSupport.Display
             }
             // ソートして重複値を排除してそろえる。
             Comparison<FFTResultData> comparison = new Comparison<FFTResultData>(CompareFreq);
-            // CompareFreq never returns 0, so equal frequencies are ordered arbitrarily. The merge
-            // below still groups them because they end up adjacent.
+            // Equal frequencies end up adjacent, so the merge below groups them.
             result.Sort(comparison);
             read = 0;
             List<FFTResultData> return_data = new List<FFTResultData>();
@@ -1080,8 +1079,7 @@ namespace MotorSupport.Display
         }
 
         /// <summary>
-        /// Equal frequencies return -1 and never 0, which List.Sort tolerates without losing
-        /// elements.
+        /// Equal frequencies return 0, as List.Sort requires.
         /// </summary>
         private static int CompareFreq(FFTResultData a, FFTResultData b)
         {
@@ -1090,9 +1088,13 @@ namespace MotorSupport.Display
             {
                 result = 1;
             }
-            else
+            else if (a.Freq < b.Freq)
             {
                 result = -1;
+            }
+            else
+            {
+                result = 0;
             }
             return result;
         }
@@ -1349,7 +1351,7 @@ namespace MotorSupport.Display
             resultData.gain = resultPoint.gain;
 
             // 妥当な点かを確認するためp1<p3<m<p2の関係が満たされているかを確認する。
-            if ( datas.p1.freq < datas.p3.freq && datas.p3.freq < resultPoint.freq && resultPoint.freq < datas.p2.freq)
+            if ( datas.p1.freq < datas.p3.freq && datas.p3.freq < resultPoint.freq && resultPoint.freq < datas.p2.freq && !double.IsNaN(resultPoint.gain))
             {
                 return status;
             }
@@ -1417,9 +1419,7 @@ namespace MotorSupport.Display
             double Center_Freq = Math.Sqrt((E1 * Math.Pow(data.p1.freq, 2) + Math.Pow(data.p2.freq, 2)) / (E1 + 1));
             double UpperLimit = Math.Pow(Center_Freq, 2) * (Math.Pow(E2, 2) * Math.Pow(data.p1.freq, 2) - Math.Pow(data.p3.freq, 2));
             double Underlimit = Math.Pow((Math.Pow(Center_Freq, 2) - Math.Pow(data.p3.freq, 2)), 2) - Math.Pow(E2, 2) * Math.Pow(Math.Pow(Center_Freq, 2) - Math.Pow(data.p1.freq, 2), 2);
-            // If the ratio is negative, Sqrt returns NaN. NaN then fails the ordering check in
-            // FreqAnalysisCalcPeak only when it is used for frequency; the returned gain is not
-            // checked.
+            // If the ratio is negative, Sqrt returns NaN, which FreqAnalysisCalcPeak refuses.
             double maxGain = Math.Sqrt(UpperLimit / Underlimit);
             resultdata.freq = Center_Freq;
             resultdata.gain = maxGain;
