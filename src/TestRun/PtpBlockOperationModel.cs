@@ -242,7 +242,7 @@ namespace MotorSupport.TestRun
             ptpBlockCSV.AxisInfo = new List<PtpBlockAxis>();
             // Axis names start in the second column and end at the first empty cell, so a gap in
             // the row cuts off the axes to its right.
-            for (int i = 2; i < columns.Count; i++)
+            for (int i = 2; i <= columns.Count; i++)
             {
                 string field = "Field" + i.ToString();
                 if ((string)columns[field] != "")
@@ -295,7 +295,7 @@ namespace MotorSupport.TestRun
             ptpBlockCSV.seqAxis = new List<PtpBlockAxis>();
             // This reads the same way as the axis row: consecutive cells from the second column up
             // to the first empty one.
-            for (int i = 2; i < columns.Count; i++)
+            for (int i = 2; i <= columns.Count; i++)
             {
                 string field = "Field" + i.ToString();
                 if ((string)columns[field] != "")
@@ -354,7 +354,7 @@ namespace MotorSupport.TestRun
                 errMsg = "軸名が1つも存在しません。";
                 return PtpBlock_Result.Error;
             }
-            for (int i = 2; i < columns.Count; i++)
+            for (int i = 2; i <= columns.Count; i++)
             {
                 string field = "Field" + i.ToString();
                 if ((string)columns[field] != "")
@@ -605,7 +605,7 @@ namespace MotorSupport.TestRun
                 // Steps are read column by column in the same order as seqAxis, so Info[k] always
                 // belongs to seqAxis[k]. CalcMoveTime and GetAxisPlotData rely on that shared
                 // index.
-                for (int i = 2; i < columns.Count; i++)
+                for (int i = 2; i <= columns.Count; i++)
                 {
                     string field = "Field" + i.ToString();
                     if ((string)columns[field] != "")

@@ -106,13 +106,12 @@ namespace MotorSupport.Tests
 			Assert.Equal(120f, _fx.Drive.GetFloat(1, 2202));
 		}
 
-		/** @brief PtpBlock.csv を Shift-JIS で書く（各行 8 列、Excel の保存形） */
+		/** @brief PtpBlock.csv を Shift-JIS で書く（手書きの形：各行はその行の列数だけ、軸名は最後の列まで） */
 		private static string WritePtpBlock(params string[] rows)
 		{
 			Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
 			string path = Path.Combine(Path.GetTempPath(), "PtpBlock-" + Guid.NewGuid().ToString("N") + ".csv");
-			var lines = rows.Select(r => r + new string(',', 7 - r.Count(c => c == ',')));
-			File.WriteAllLines(path, lines, Encoding.GetEncoding("shift_jis"));
+			File.WriteAllLines(path, rows, Encoding.GetEncoding("shift_jis"));
 			return path;
 		}
 
