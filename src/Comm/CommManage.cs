@@ -1829,7 +1829,7 @@ namespace MotorSupport.Comm
                             return result;
                         }
 
-                        LoopAxis.busyCheckTime = currentTime;
+                        LoopAxis.busyCheckTime = currentTime - startTime;
                     }
                 }
                 //終了チェック

@@ -159,6 +159,33 @@ namespace MotorSupport.Tests
 			Assert.Equal(20, _fx.Drive.GetRegister(1, 2002));
 			Assert.Equal(45f, _fx.Drive.GetFloat(2, 2202), 3);
 			File.Delete(csv);
+
+			// 2 行目以降も BUSY とアラームを 500 ms 毎に見る：長い 2 行目の途中のアラームでその場で止める
+			csv = WritePtpBlock(
+				"Axis,",
+				"モータ軸名,軸1",
+				"機構選択,回転減速機",
+				"Pattern,",
+				"ラベル,軸名,移動量,最高速度,加速時間,待ち時間,移動量指定,位置決め完了",
+				"C1,軸1,10,100,30,2500,絶対値,〇",
+				"C2,軸1,1800,60,30,0,絶対値,〇",
+				"Sequence,",
+				"動作選択,1回動作",
+				"各軸動作の組み合わせ,軸1",
+				"1,C1",
+				"2,C2");
+			Microsoft.Win32.FileDialog.Next.Enqueue(csv);
+			vm.Button_ReadCSV.Execute(null);
+			vm.Button_PtpRun.Execute(null);
+			Assert.True(DriveFixture.WaitFor(() => _fx.Drive.GetFloat(1, 2202) == 1800f));
+			Thread.Sleep(700);
+			_fx.Drive.SetErrorCode(1, 8);
+			var alarmed = System.Diagnostics.Stopwatch.StartNew();
+			Assert.True(DriveFixture.WaitFor(() => vm.PtpBlockButtonText == "PTPブロック動作 実行"));
+			_fx.Drive.SetErrorCode(1, 0);
+			Assert.InRange(alarmed.ElapsedMilliseconds, 0, 1500);
+			Assert.Equal("ステータス :  PTPブロック動作 異常終了", vm.PtpBlockMsg);
+			File.Delete(csv);
 		}
 
 		[Fact]
