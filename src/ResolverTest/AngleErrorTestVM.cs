@@ -195,7 +195,7 @@ namespace MotorSupport.ResolverTest
         private double _threshold_ShortAdjust;
         private double _threshold_FullAdjust;
         private string _patName;
-        private bool _shortAdjust_PtpEnd;
+        private volatile bool _shortAdjust_PtpEnd;
         private bool _fullAdjust_FileOut = false;
         private readonly List<AngleErrorTest_CsvElement> _angleErrorTest = new List<AngleErrorTest_CsvElement>();
         private readonly Stopwatch _stopWatch = new Stopwatch();
@@ -460,6 +460,7 @@ namespace MotorSupport.ResolverTest
                     // 結果保存
                     _angleErrorTest[i].AngleError = angleError;
                 }
+                if (!ans) break;
 
                 // 速度停止
                 ans = AngleErrorTest_CommandSpeedStop(_axis);

@@ -129,7 +129,7 @@ namespace MotorSupport.ResolverTest
         }
 
         private string _progressMsg;
-        private bool _ptpWait;
+        private volatile bool _ptpWait;
         private CommManage_Result _ptpResult;
         private bool _WatchCancel;
 

@@ -133,7 +133,7 @@ namespace MotorSupport.Tests
 		}
 
 		[Fact]
-		public void AngleErrorTestRefusesServoOnAndASilentDmm()
+		public void AngleErrorTestRefusesServoOnASilentDmmAndAFailedMeasurement()
 		{
 			DriveFixture.AddAxis(33);
 			var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -154,6 +154,23 @@ namespace MotorSupport.Tests
 			Assert.Equal("ステータス： 失敗 (計測機器)", vm.RunMsg);
 			Assert.False(vm.IsRun);
 			Assert.False(File.Exists(csv));
+
+			// 行ごとの計測の失敗（読み値なし）は、報告を書かずに速度停止・位置制御へ戻して終わる
+			using var dmm = new Dmm();
+			vm = new AngleErrorTestVM
+			{
+				VisaAddress = dmm.Address,
+				ShortAdjustNum = 0,
+				FullAdjustNum = 0,
+				MeasureSamplingNum = 0,
+				MeasureStableTime_msec = 10,
+			};
+			FileDialog.Next.Enqueue(csv);
+			vm.Buttom_Run.Execute(null);
+			Assert.True(DriveFixture.WaitFor(() => !vm.IsRun && !vm.RunMsg.Contains("実行中")));
+			Assert.Equal("ステータス : ErrorCommunication", vm.RunMsg);
+			Assert.False(File.Exists(csv));
+			Assert.Equal((3, false), (_fx.Drive.GetRegister(33, 2001), _fx.Drive.GetCoil(33, 2)));
 		}
 
 		[Fact]
