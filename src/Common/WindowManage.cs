@@ -10,6 +10,7 @@ using MotorSupport.ResolverTest;
 using MotorSupport.TestRun;
 using MotorSupport.Waveform;
 using System;
+using System.Linq;
 using System.Reflection;
 using System.Windows;
 
@@ -259,7 +260,17 @@ namespace MotorSupport.Common
 		/// </summary>
 		public void MainWindow_ShowAlerm()
 		{
-
+			AlermManage alermManage = AlermManage.GetInstance();
+			var alerms = alermManage.GetCurrentAlermList();
+			if (alerms == null || alerms.Count == 0)
+			{
+				return;
+			}
+			// 一行に発生箇所と内容。表示した行は消して、次の通知で繰り返さない
+			string message = string.Join(Environment.NewLine, alerms.Select(a => a.Occur + " : " + a.Contents));
+			alermManage.ClearAllCurrentAlerm();
+			// 通信のコールバック（別スレッド）からも呼ばれるため、メインウィンドウのディスパッチャで表示する
+			_mainWindow.Dispatcher.BeginInvoke(new Action(() => MessageBox.Show(_mainWindow, message, "アラーム", MessageBoxButton.OK, MessageBoxImage.Error)));
 		}
 
 		/// <summary>
