@@ -56,7 +56,7 @@ namespace MotorSupport.Tests
 			Assert.Equal("ステータス :  サーボON", vm.ServoMsg);
 
 			vm.Buttom_InertiaEstimation.Execute(null);
-			Assert.True(DriveFixture.WaitFor(() => !vm.InertiaEstimationRunning));
+			Assert.True(DriveFixture.WaitFor(() => !vm.InertiaEstimationRunning && !vm.InertiaEstimationMsg.Contains("実行中")));
 			Assert.Equal("ステータス :  イナーシャ推定 完了", vm.InertiaEstimationMsg);
 			Assert.Equal((80, 200), (_fx.Drive.GetRegister(slave, 2006), _fx.Drive.GetRegister(slave, 0x0809)));	// オブザーバ周波数, 位置制御周波数 ×10
 			Assert.Equal(250, vm.EstimatedRotorInertiaRatio);
@@ -90,13 +90,13 @@ namespace MotorSupport.Tests
 			vm.Buttom_Servo.Execute(null);
 			_fx.Drive.SetFloat(slave, 0x0C92, -1);
 			vm.Buttom_InertiaEstimation.Execute(null);
-			Assert.True(DriveFixture.WaitFor(() => !vm.InertiaEstimationRunning));
+			Assert.True(DriveFixture.WaitFor(() => !vm.InertiaEstimationRunning && !vm.InertiaEstimationMsg.Contains("実行中")));
 			Assert.Equal((failed, false), (vm.InertiaEstimationMsg, vm.UpdateInertiaEnable));
 
 			// ロータイナーシャ未満は 100 %：2220 をロータイナーシャ（2222）に揃える
 			_fx.Drive.SetFloat(slave, 0x0C92, 1e-5f);
 			vm.Buttom_InertiaEstimation.Execute(null);
-			Assert.True(DriveFixture.WaitFor(() => !vm.InertiaEstimationRunning));
+			Assert.True(DriveFixture.WaitFor(() => !vm.InertiaEstimationRunning && !vm.InertiaEstimationMsg.Contains("実行中")));
 			Assert.Equal(100, vm.EstimatedRotorInertiaRatio);
 			vm.Buttom_InertiaUpdate.Execute(null);
 			Assert.Equal((float)_paramManage.GetMotorData(0, 2222), _fx.Drive.GetFloat(slave, 2220));

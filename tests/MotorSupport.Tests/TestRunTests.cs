@@ -52,7 +52,7 @@ namespace MotorSupport.Tests
 			vm.DetectedTime = 2.5;
 			vm.DetectedRange = 7;
 			vm.Buttom_OriginReturnTest.Execute(null);
-			Assert.True(DriveFixture.WaitFor(() => !vm.OriginReturnRunning));
+			Assert.True(DriveFixture.WaitFor(() => !vm.OriginReturnRunning && !vm.OriginReturnMsg.Contains("実行中")));
 
 			Assert.Equal("ステータス :  原点復帰 完了", vm.OriginReturnMsg);
 			Assert.Equal(45.0, vm.LocationInfo);
