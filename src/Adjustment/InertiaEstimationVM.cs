@@ -62,6 +62,10 @@ namespace MotorSupport.Adjustment
                 _axisSelected = value;
                 OnPropertyChanged("AxisSelected");
 
+                // An estimate belongs to the axis it was made on, so it is dropped on axis change.
+                EstimatedRotorInertiaRatio = 0.0;
+                UpdateInertiaEnable = false;
+
                 // Reads through AxisSelected, so the backing field must already be assigned above.
                 ServoOnParam = _paramManage.GetServoOnParam(AxisSelected);
 
