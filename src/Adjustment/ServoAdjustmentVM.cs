@@ -103,6 +103,7 @@ namespace MotorSupport.Adjustment
                 // Changing the axis reloads the servo-on state, the machinery description and the
                 // units, then recomputes the uniform-speed time for the new axis.
                 ServoOnParam = _paramManage.GetServoOnParam(AxisSelected);
+                ServoMsg = _commManage.GetServoMsg(AxisSelected);
 
                 MachineryParam machinery = _paramManage.GetMachineryInfo(AxisSelected);
 
@@ -111,6 +112,7 @@ namespace MotorSupport.Adjustment
                 OperationDistance_Unit = machinery.DistanceUnit;        // 稼働距離の単位変更
                 OperationMaxSpeed_Unit = machinery.SpeedUnit;           // 最大速度の単位変更
                 OperationPositionWidth_Unit = machinery.DistanceUnit_Div1000;  // 位置決め幅単位変更
+                OperationPositionWidth = MotorPositionWidth / _paramManage.MotorInfo[AxisSelected][2210].Data;
 
                 // This runs before ShowProfile in the constructor and uses the current distance,
                 // speed and acceleration values, which are the field defaults at that point.
