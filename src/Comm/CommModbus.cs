@@ -287,12 +287,26 @@ namespace MotorSupport.Comm
         private void ReceiveTimeout(object sender, ElapsedEventArgs e)   // タイムアウトしたとき
         {
             _receiveTimer.Stop();
-            int size = _serialPort.BytesToRead;
-            byte[] receiveBuf = new byte[size];
-            if (size != 0)
+            int size;
+            byte[] receiveBuf;
+            try
             {
-                _serialPort.Read(receiveBuf, 0, size);
-                ReceiveData = receiveBuf;
+                size = _serialPort.BytesToRead;
+                receiveBuf = new byte[size];
+                if (size != 0)
+                {
+                    _serialPort.Read(receiveBuf, 0, size);
+                    ReceiveData = receiveBuf;
+                }
+            }
+            catch (Exception)
+            {
+                _commTask.TrySetResult(new CommModbusRetPack
+                {
+                    Result = CommModbus_Result.ErrorClosed,
+                    ReceiveBytes = null
+                });
+                return;
             }
 
             // Silence is the expected outcome of a broadcast and an error for every other request.
@@ -1104,8 +1118,8 @@ namespace MotorSupport.Comm
         private static byte[] ShortToBuf(int value)
         {
             byte[] buf = new byte[2];
-            buf[0] = (byte)(value % 256);
-            buf[1] = (byte)(value / 256);
+            buf[0] = (byte)(value & 0xFF);
+            buf[1] = (byte)((value >> 8) & 0xFF);
             return buf;
         }
 
