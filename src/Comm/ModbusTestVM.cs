@@ -45,13 +45,15 @@ namespace MotorSupport.Comm
                 {
                     _serialPort.DataReceived -= SerialPort_DataReceived;
                     _serialPort.Close();
+                    _serialPort = null;
                 }
 
                 // Fixed at 2,000,000 baud, 8 data bits, no parity and one stop bit. Open throws if
                 // the port is already in use.
-                _serialPort = new SerialPort(value, 2000000, Parity.None, 8, StopBits.One);
-                _serialPort.DataReceived += SerialPort_DataReceived;
-                _serialPort.Open();
+                var serialPort = new SerialPort(value, 2000000, Parity.None, 8, StopBits.One);
+                serialPort.DataReceived += SerialPort_DataReceived;
+                serialPort.Open();
+                _serialPort = serialPort;
 
                 _port = value;
                 OnPropertyChanged("Port");
@@ -116,12 +118,20 @@ namespace MotorSupport.Comm
             }
 
             // Line breaks are removed and the rest is read as hex pairs, so "01\r\n4E" gives 0x01,
-            // 0x4E. An odd last digit is dropped, and a non-hex pair throws FormatException.
+            // 0x4E. An odd last digit is dropped, and a non-hex pair is reported in the receive box.
             string data = SendData.Replace("\r\n", "");
             byte[] sendData = new byte[data.Length / 2];
-            for (int i = 0; i < sendData.Length; i++)
+            try
             {
-                sendData[i] = Convert.ToByte(data.Substring(i * 2, 2), 16);
+                for (int i = 0; i < sendData.Length; i++)
+                {
+                    sendData[i] = Convert.ToByte(data.Substring(i * 2, 2), 16);
+                }
+            }
+            catch (FormatException)
+            {
+                ReceiveData += "[Error]\r\nInvalid hex data.\r\n";
+                return;
             }
 
             if (AddCrc)
