@@ -115,6 +115,7 @@ namespace MotorSupport.Common {
         public async void AllMotorErrorReset()
         {
             bool allReady = true;
+            bool hasResetError = false;
             var commManage = CommManage.GetInstance();
             var windowManage = WindowManage.GetInstance();
 
@@ -143,6 +144,7 @@ namespace MotorSupport.Common {
                     if (result != CommManage_Result.Success)
                     {
                         addCurrentAlerm(slaveAddress, 102);
+                        hasResetError = true;
                         // An axis whose BUSY read fails does not clear allReady, so a
                         // communication failure alone does not block the reset.
                         continue; //次のAxisへ
@@ -157,6 +159,7 @@ namespace MotorSupport.Common {
                         if (result != CommManage_Result.Success)
                         {
                             addCurrentAlerm(slaveAddress, 102);
+                            hasResetError = true;
                         }
                     }
                 }
@@ -184,14 +187,19 @@ namespace MotorSupport.Common {
                     CommManage_Result result = commManage.ErrorReset(axis);
                     if (result != CommManage_Result.Success)
                     {
-                        // A failed reset is recorded as 101 with no axis, but the
-                        // ClearAllCurrentAlerm call below discards that row.
+                        // A failed reset is recorded as 101 with no axis.
                         addCurrentAlerm(-1, 101);
+                        hasResetError = true;
                     }
                 }
             }
 
             //クリアログでエラーメッセージ更新
+            if (hasResetError)
+            {
+                windowManage.MainWindow_ShowAlerm();
+                return;
+            }
             ClearAllCurrentAlerm();
         }
 
