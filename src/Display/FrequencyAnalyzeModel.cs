@@ -216,6 +216,14 @@ namespace MotorSupport.Display
                         callback?.Invoke(status);
                         return status;
                     }
+                    // サンプル取得結果がエラーなら終了
+                    if (fFTsampleDatas.result != CommManage_Result.Success)
+                    {
+                        status.status = FreqAnalyzeStatusType.Error;
+                        status.result = fFTsampleDatas.result;
+                        callback?.Invoke(status);
+                        return status;
+                    }
                     // エラーの存在をチェック。
                     if (commManage.CheckErrorInfo(AxisSelected, out int x, out string msg))
                     {
@@ -1475,7 +1483,7 @@ namespace MotorSupport.Display
             }
 
             // f3を求める。
-            for (int i = startIndex; i <= endIndex; i++)
+            for (int i = startIndex; i <= endIndex && i + 1 < fftdata.Count; i++)
             {
                 if ((maxGain + f1g1f2g2.p1.gain) / 2 > fftdata[i].Gain && fftdata[i + 1].Gain >= (maxGain + f1g1f2g2.p1.gain) / 2)
                 {
