@@ -464,7 +464,7 @@ namespace MotorSupport.MotorSelect
 				return -1;
             }
 
-			using (var fs = new FileStream(_openFileDialog.FileName, FileMode.Open))
+			using (var fs = new FileStream(_openFileDialog.FileName, FileMode.Open, FileAccess.Read))
 			{
 				try
 				{
@@ -513,7 +513,7 @@ namespace MotorSupport.MotorSelect
 			// The first pass has already consumed the stream, so the file is opened again for the
 			// real read. By this point mechanismType has been set, even if this second pass fails
 			// and -1 is returned.
-			using (var fs = new FileStream(_openFileDialog.FileName, FileMode.Open))
+			using (var fs = new FileStream(_openFileDialog.FileName, FileMode.Open, FileAccess.Read))
 			{
 				try
 				{
