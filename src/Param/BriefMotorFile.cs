@@ -190,7 +190,7 @@ namespace MotorSupport.Param
 				SortedList<int, CommAreaRw_CsvElement> param = ReadMotorParam(file);
 				// An empty list also covers read errors, because ReadMotorParam returns an empty
 				// list on failure.
-				if (param.Count == 0)
+				if (param.Count == 0 || !param.ContainsKey(2222) || !param.ContainsKey(2216))
 				{
 					// 異常があった場合は除外
 					continue;
