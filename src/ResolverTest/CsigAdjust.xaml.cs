@@ -204,6 +204,10 @@ namespace MotorSupport.ResolverTest
                 {
                     AdjustMsg = CsigAdjust_GetStatusMsg(CsigAdjustStatus.Finish, CommManage_Result.Success);
                 }
+                else
+                {
+                    AdjustMsg = "ステータス :  失敗";
+                }
             }
         }
 
@@ -274,11 +278,11 @@ namespace MotorSupport.ResolverTest
          */
         private void CsigAdjust_AdjstCallback(CommManage_Result result)
         {
-            // A failed tuning only sets the message; the result read and the next step still
-            // follow.
+            // A failed tuning sets the message and ends the run.
             if (result != CommManage_Result.Success)
             {
                 AdjustMsg = CsigAdjust_GetStatusMsg(CsigAdjustStatus.Finish, result);
+                return;
             }
 
             CommAreaRw comm = new(_axis);
@@ -464,8 +468,10 @@ namespace MotorSupport.ResolverTest
                     csv.WriteRecords(data);
                 }
             }
-            catch (IOException)
+            catch (IOException ex)
             {
+                log4net.ILog log = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
+                log.Error(ex.Message);
                 return false;
             }
             catch (Exception ex)
