@@ -123,7 +123,7 @@ namespace SupportTool
 
                     if (argument.ToLower().StartsWith("/url=http://"))
                     {
-                        downloadURL = argument;
+                        downloadURL = argument.Substring("/url=".Length);
                     }
 
                     if (argument.ToLower() == "/testpath")
