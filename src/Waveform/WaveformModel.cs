@@ -638,7 +638,7 @@ namespace MotorSupport.Waveform
 
             // Opening the file is outside the try blocks, so an error opening it is not caught
             // here.
-            using (FileStream fs = new FileStream(_openFileDialog.FileName, FileMode.Open))
+            using (FileStream fs = new FileStream(_openFileDialog.FileName, FileMode.Open, FileAccess.Read))
             {
                 try
                 {
