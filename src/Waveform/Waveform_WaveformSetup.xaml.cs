@@ -150,6 +150,7 @@ namespace MotorSupport.Waveform
         private readonly CommManage _commManage = CommManage.GetInstance();
         private readonly ParamManage _paramManage = ParamManage.GetInstance();
         private readonly WaveformModel _waveformModel = WaveformModel.GetInstance();
+        private bool _applySucceeded;
 
 
 
@@ -327,6 +328,7 @@ namespace MotorSupport.Waveform
         {
             // Both text fields are checked before anything is written, so invalid input changes
             // nothing. A failure in a later set step still leaves the earlier ones applied.
+            _applySucceeded = false;
             if (CheckSamplingTime(SamplingTimeText) == false)
             {
                 MessageBox.Show("Invalid Sampling Time Parameter", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
@@ -364,6 +366,11 @@ namespace MotorSupport.Waveform
             }
 
             //Triger Settings
+            if (_selectedTrigerTrace == null || SelectTrigerTypes == null)
+            {
+                MessageBox.Show("Can't Apply Triger Parameter", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                return;
+            }
             if (_waveformModel.SetWaveform_Triger(_selectedTrigerTrace.Id, SelectTrigerTypes.Id, TriggerLevelText, IsAutoTrigerChecked) == false)
             {
                 MessageBox.Show("Can't Apply Triger Parameter", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
@@ -372,6 +379,7 @@ namespace MotorSupport.Waveform
 
             // Write calls this with false, so the dialog stays open and the write to the device
             // can follow.
+            _applySucceeded = true;
             if (winClose)
             {
                 WaveformSetupWindow.Close();
@@ -420,9 +428,10 @@ namespace MotorSupport.Waveform
 
         public void ActionWaveformSetupWrite()
         {
-            // The values are applied without closing the dialog, then written to the device.
+            // The values are applied without closing the dialog, then, if that succeeded, written to the device.
             WaveformSetyupApply(false);
-            WaveformModel.ActionWaveformWrite(false);
+            if (_applySucceeded)
+                WaveformModel.ActionWaveformWrite(false);
         }
 
 
