@@ -51,30 +51,30 @@ namespace MotorSupport.ZalvaFen
 
         public int TargetAxis1
         {
-            get => _paramManage.AxisInfo[0].SlaveAddress;
+            get => _paramManage.AxisInfo[1].SlaveAddress;
             set
             {
-                _paramManage.AxisInfo[0].SlaveAddress = value;
+                _paramManage.AxisInfo[1].SlaveAddress = value;
                 OnPropertyChanged("TargetAxis1");
             }
         }
 
         public int TargetAxis2
         {
-            get => _paramManage.AxisInfo[0].SlaveAddress;
+            get => _paramManage.AxisInfo[2].SlaveAddress;
             set
             {
-                _paramManage.AxisInfo[0].SlaveAddress = value;
+                _paramManage.AxisInfo[2].SlaveAddress = value;
                 OnPropertyChanged("TargetAxis2");
             }
         }
 
         public int TargetAxis3
         {
-            get => _paramManage.AxisInfo[0].SlaveAddress;
+            get => _paramManage.AxisInfo[3].SlaveAddress;
             set
             {
-                _paramManage.AxisInfo[0].SlaveAddress = value;
+                _paramManage.AxisInfo[3].SlaveAddress = value;
                 OnPropertyChanged("TargetAxis3");
             }
         }
