@@ -68,6 +68,7 @@ namespace MotorSupport.Adjustment
 
                 // Reads through AxisSelected, so the backing field must already be assigned above.
                 ServoOnParam = _paramManage.GetServoOnParam(AxisSelected);
+                ServoMsg = _commManage.GetServoMsg(AxisSelected);
 
                 // With the default 360 and a gear ratio of 36, this shows 10 in the operator's
                 // unit.

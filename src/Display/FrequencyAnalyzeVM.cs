@@ -144,6 +144,7 @@ namespace MotorSupport.Display
                 // Each axis has its own servo-on parameter, so the enable flags are re-evaluated
                 // on every axis change.
                 ServoOnParam = _paramManage.GetServoOnParam(_axisSelected);
+                ServoMsg = _commManage.GetServoMsg(_axisSelected);
                 if (ServoOnParam.Data == 1)
                 {
                     FreqAnalysisEnable = true;

@@ -113,6 +113,7 @@ namespace MotorSupport.TestRun
 
                 // ※軸を変えたら連動で他の情報が更新される
                 ServoOnParam = _paramManage.GetServoOnParam(AxisSelected);    // サーボオンのパラメータ
+                ServoMsg = _commManage.GetServoMsg(AxisSelected);
                 // The values shown are not converted here. A change of axis changes only the unit
                 // labels.
                 MachineryParam info = _paramManage.GetMachineryInfo(AxisSelected);

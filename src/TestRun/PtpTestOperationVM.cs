@@ -73,6 +73,7 @@ namespace MotorSupport.TestRun
         OnPropertyChanged("AxisSelected");
 
         this.ServoOnParam = this._paramManage.GetServoOnParam(this.AxisSelected);
+        this.ServoMsg = this._commManage.GetServoMsg(this.AxisSelected);
         var machinery = this._paramManage.GetMachineryInfo(this.AxisSelected);
         this.MachineryName = machinery.Description;
         this.OperationDistance_Unit = machinery.DistanceUnit;

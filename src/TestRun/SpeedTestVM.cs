@@ -42,6 +42,7 @@ namespace MotorSupport.TestRun
 				// Selecting an axis reloads its servo parameters, name and units so the screen
 				// always matches that axis.
 				ServoOnParam = _paramManage.GetServoOnParam(AxisSelected);
+				ServoMsg = _commManage.GetServoMsg(AxisSelected);
 
 				MachineryParam machineryParam = _paramManage.GetMachineryInfo(AxisSelected);
 				MachineryName = machineryParam.Description;
