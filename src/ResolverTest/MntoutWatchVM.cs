@@ -348,10 +348,12 @@ namespace MotorSupport.ResolverTest
             // Once the loop has been entered, the servo is switched off however the loop ended.
             _commManage.WriteServo(axis, false);          // サーボOFF
 
-            // The CSV is written only when every step succeeded.
-            if(result == CommManage_Result.Success)
+            // The CSV is written only when every step succeeded; a failed write ends as a failure.
+            if(result == CommManage_Result.Success && !OutputFile(_saveDialog.FileName, OutData.ToArray()))
             {
-                OutputFile(_saveDialog.FileName, OutData.ToArray());
+                WatchMsg = "ステータス :  失敗";
+                WatchRunning = false;
+                return;
             }
 
             WatchMsg = MntoutWatch_GetStatusMsg(MntoutWatchStatus.Finish, result);
