@@ -74,6 +74,24 @@ namespace MotorSupport.Tests
 		}
 
 		[Fact]
+		public void InertiaEstimateIsDroppedOnAxisChange()
+		{
+			Axis(77);
+			int other = Axis(78);
+			_fx.Drive.SetFloat(77, 0x0C92, 2.5f * 3.4e-5f);
+			var vm = new InertiaEstimationVM();
+			vm.Buttom_Servo.Execute(null);
+			vm.Buttom_InertiaEstimation.Execute(null);
+			Assert.True(DriveFixture.WaitFor(() => !vm.InertiaEstimationRunning && !vm.InertiaEstimationMsg.Contains("実行中")));
+			Assert.True(vm.UpdateInertiaEnable);
+
+			// 推定値は推定した軸のもの：別の軸へは書けず、サーボ表示もその軸の状態になる
+			vm.AxisSelected = other;
+			Assert.Equal((0.0, false), (vm.EstimatedRotorInertiaRatio, vm.UpdateInertiaEnable));
+			Assert.Equal("ステータス :  サーボOFF", vm.ServoMsg);
+		}
+
+		[Fact]
 		public void InertiaEstimationRefusedFailedOrClamped()
 		{
 			const int slave = 76;

@@ -48,6 +48,8 @@ namespace MotorSupport.Tests
 			Assert.True(drive.GetCoil(Slave, 6));
 			Assert.Equal(CommModbus_Result.Success, _modbus.CommFunc06_Async(Slave, 2101, 0xCAFE).Result);
 			Assert.Equal(0xCAFE, drive.GetRegister(Slave, 2101));
+			Assert.Equal(CommModbus_Result.Success, _modbus.CommFunc06_Async(Slave, 2101, -1).Result);	// 負の値は 16bit の 2 の補数で
+			Assert.Equal(0xFFFF, drive.GetRegister(Slave, 2101));
 			Assert.Equal(CommModbus_Result.Success, _modbus.CommFunc16i_Async(Slave, 2103, 2, new[] { 1, 65535 }).Result);
 			Assert.Equal(new[] { 1, 65535 }, new[] { drive.GetRegister(Slave, 2103), drive.GetRegister(Slave, 2104) });
 			Assert.Equal(CommModbus_Result.Success, _modbus.CommFunc16f_Async(Slave, 2212, 2, new[] { 0.5, 1e6 }).Result);

@@ -47,6 +47,27 @@ namespace MotorSupport.Tests
 		}
 
 		[Fact]
+		public void CustomMotorWithoutInertiaOrTorqueRowIsLeftOutOfTheLineup()
+		{
+			string motor = Path.Combine("Param", "Motor", "R17PMK440CSC03"), dir = Path.Combine(_dir, "MotorCustom") + "/";
+			Directory.CreateDirectory(dir);
+			foreach (string name in new[] { "full", "bare" })
+			{
+				foreach (string end in new[] { "_sp01.csv", "_sp02.csv", "_tn.html" })
+				{
+					File.Copy(motor + end, dir + name + end);
+				}
+			}
+			File.Copy(motor + "_param.csv", dir + "full_param.csv");
+			File.WriteAllLines(dir + "bare_param.csv", File.ReadLines(motor + "_param.csv").Where(l => !l.StartsWith("2222,")));
+
+			var brief = new BriefMotorFile();
+			Assert.True(brief.MakeBriefFile(Path.Combine(_dir, "brief.json"), dir));
+			Assert.True(brief.LoadFile(Path.Combine(_dir, "brief.json")));
+			Assert.Equal("FULL", Assert.Single(brief.BriefMotors).ShowName);
+		}
+
+		[Fact]
 		public void ProjectSavedAndLoadedBackEqual()
 		{
 			var vm = new MainWindowVM(new MainWindow());
