@@ -11,7 +11,7 @@ using Xunit;
 namespace MotorSupport.Tests
 {
 	/// <summary>
-	/// J11 InertiaEstimation, J12 ServoAdjustment, J13 SensorConfig, J14 ModeConfig, through their view models.
+	/// InertiaEstimation, ServoAdjustment, SensorConfig, ModeConfig, through their view models.
 	/// </summary>
 	[Collection("drive")]
 	public class AdjustmentTests

@@ -10,7 +10,7 @@ using Xunit;
 namespace MotorSupport.Tests
 {
 	/// <summary>
-	/// J7 alarm check: the drive's error code (and its alarm history) comes back as rows of the
+	/// Alarm check: the drive's error code (and its alarm history) comes back as rows of the
 	/// main window's alarm list.
 	/// </summary>
 	[Collection("drive")]
@@ -67,7 +67,7 @@ namespace MotorSupport.Tests
 	}
 
 	/// <summary>
-	/// J8 SpecialDataRw: a special-data table read from the drive into CSV, edited, written back.
+	/// SpecialDataRw: a special-data table read from the drive into CSV, edited, written back.
 	/// </summary>
 	[Collection("drive")]
 	public class SpecialDataRwTests

@@ -11,7 +11,7 @@ using Xunit;
 namespace MotorSupport.Tests
 {
 	/// <summary>
-	/// J30 developer windows (ZalvaFen menu): TrialEtc, PreParamList, CommModbusTest, CommManageTest,
+	/// Developer windows (ZalvaFen menu): TrialEtc, PreParamList, CommModbusTest, CommManageTest,
 	/// ParamUpdate, StyleTrial, through their view models against the stand-in drive.
 	/// Each test uses its own slave address, so the drive's store starts from its defaults.
 	/// </summary>

@@ -13,7 +13,7 @@ using Xunit;
 namespace MotorSupport.Tests
 {
 	/// <summary>
-	/// J15 FrequencyAnalyze: chirp samples from the drive, FFT with FFT_param/FFT_PARAM.csv, Bode plot, peak and Q.
+	/// FrequencyAnalyze: chirp samples from the drive, FFT with FFT_param/FFT_PARAM.csv, Bode plot, peak and Q.
 	/// </summary>
 	[Collection("drive")]
 	public class FrequencyAnalyzeTests

@@ -5,7 +5,7 @@ using Xunit;
 namespace MotorSupport.Tests
 {
 	/// <summary>
-	/// J6 ToolConfig: the port opens on choice and reopens on a new baud rate.
+	/// ToolConfig: the port opens on choice and reopens on a new baud rate.
 	/// </summary>
 	[Collection("drive")]
 	public class ToolConfigTests

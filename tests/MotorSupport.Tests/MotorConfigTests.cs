@@ -12,7 +12,7 @@ using Xunit;
 namespace MotorSupport.Tests
 {
 	/// <summary>
-	/// J10 MotorConfig: the configuration chosen on the wizard pages is written to the drive by
+	/// MotorConfig: the configuration chosen on the wizard pages is written to the drive by
 	/// MotorConfigWriteProgressVM's sequence (initial parameters, special data, auto adjustment)
 	/// and the axis is added to the project.
 	/// </summary>

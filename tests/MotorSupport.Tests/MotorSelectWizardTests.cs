@@ -11,7 +11,7 @@ using Xunit;
 namespace MotorSupport.Tests
 {
 	/// <summary>
-	/// J9 MotorSelect wizard: mechanism, conditions through the calculator dialogs, operation
+	/// MotorSelect wizard: mechanism, conditions through the calculator dialogs, operation
 	/// conditions and profile plot, motor choice, save and load, through the page view models.
 	/// </summary>
 	public class MotorSelectWizardTests

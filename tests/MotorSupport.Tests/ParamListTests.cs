@@ -13,7 +13,7 @@ using Xunit;
 namespace MotorSupport.Tests
 {
 	/// <summary>
-	/// J22 ParamList: read all / selected, edit, write selected / all, flash save, initialise, CSV.
+	/// ParamList: read all / selected, edit, write selected / all, flash save, initialise, CSV.
 	/// </summary>
 	[Collection("drive")]
 	public class ParamListTests : IDisposable
@@ -123,7 +123,7 @@ namespace MotorSupport.Tests
 	}
 
 	/// <summary>
-	/// J29 MessageList: the path MainWindow's handler builds is the shipped PDF beside the program.
+	/// MessageList: the path MainWindow's handler builds is the shipped PDF beside the program.
 	/// </summary>
 	public class MessageListTests
 	{

@@ -10,7 +10,7 @@ using Xunit;
 namespace MotorSupport.Tests
 {
 	/// <summary>
-	/// J23 ProductWrite (the factory sequence) and J24 ProductBackup (.hrbk read and restore).
+	/// ProductWrite (the factory sequence) and ProductBackup (.hrbk read and restore).
 	/// </summary>
 	[Collection("drive")]
 	public class ProductTests

@@ -12,7 +12,7 @@ using Xunit;
 namespace MotorSupport.Tests
 {
 	/// <summary>
-	/// J1 start, J2 project.json, J3 ProjectInfo (.hrprj), J4 add axis, J5 delete axis.
+	/// Start, project.json, ProjectInfo (.hrprj), add axis, delete axis.
 	/// </summary>
 	[Collection("drive")]
 	public class ProjectTests

@@ -16,8 +16,8 @@ using Xunit;
 namespace MotorSupport.Tests
 {
 	/// <summary>
-	/// J25 CsigAdjust, J26 CsigConfig (their VMs live in .xaml.cs: the same calls in the same order),
-	/// J27 AngleErrorTest with the stand-in DMM, J28 MntoutWatch.
+	/// CsigAdjust, CsigConfig (their VMs live in .xaml.cs: the same calls in the same order),
+	/// AngleErrorTest with the stand-in DMM, MntoutWatch.
 	/// </summary>
 	[Collection("drive")]
 	public class ResolverTests

@@ -12,7 +12,7 @@ using Xunit;
 namespace MotorSupport.Tests
 {
 	/// <summary>
-	/// J16-J20 (tab 2): origin return, PTP moves, PTP block table, speed command and the I/O table,
+	/// Tab 2: origin return, PTP moves, PTP block table, speed command and the I/O table,
 	/// through their view models against the stand-in drive.
 	/// </summary>
 	[Collection("drive")]

@@ -11,7 +11,7 @@ using Xunit;
 namespace MotorSupport.Tests
 {
 	/// <summary>
-	/// J21 Waveform and WaveformSetup: the setup saved and loaded, a trace sampled from the stand-in
+	/// Waveform and WaveformSetup: the setup saved and loaded, a trace sampled from the stand-in
 	/// drive into the plot, Waveform.json saved and loaded, developer traces added.
 	/// </summary>
 	[Collection("drive")]
