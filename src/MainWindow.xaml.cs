@@ -10,7 +10,7 @@ namespace MotorSupport
 {
 	public partial class MainWindow : Window
 	{
-		public MainWindowVM mainWindow;
+		public MainWindowVM mainWindowVM;
 		private readonly WindowManage _windowManage = WindowManage.GetInstance();
 		public MainWindow()
 		{
@@ -18,8 +18,8 @@ namespace MotorSupport
 			// The view model registers this window with WindowManage and reads project state in
 			// its constructor, so it must be created after InitializeComponent and before
 			// DataContext is set.
-			mainWindow = new MainWindowVM(this);
-			DataContext = mainWindow;
+			mainWindowVM = new MainWindowVM(this);
+			DataContext = mainWindowVM;
 		}
 		//
 		private void ButtonClick_ProjectInfo(object sender, RoutedEventArgs e)
@@ -30,7 +30,7 @@ namespace MotorSupport
 			};
 			// The dialog is modal, so project state is refreshed only after it closes.
 			win.ShowDialog();
-			mainWindow.UpdateProject();
+			mainWindowVM.UpdateProject();
 			//  一部のパラメータを強制設定
 			ParamAutoSync.GetInstance().CheckParamSync();
 		}
@@ -43,7 +43,7 @@ namespace MotorSupport
 			win.ShowDialog();
 			// Tool settings can open or close the connection, so the communication state is
 			// re-read once the dialog closes.
-			mainWindow.UpdateCommOpen();
+			mainWindowVM.UpdateCommOpen();
 			//  一部のパラメータを強制設定
 			ParamAutoSync.GetInstance().CheckParamSync();
 		}
@@ -69,12 +69,12 @@ namespace MotorSupport
 		{
 			_windowManage.Open(WindowManageType.MotorSelect);
 			// Windows that work across the whole project return the main window to tab 0.
-			mainWindow.ChangeTab(0);
+			mainWindowVM.ChangeTab(0);
 		}
 		private void ButtonClick_MotorConfig(object sender, RoutedEventArgs e)
 		{
 			_windowManage.Open(WindowManageType.MotorConfig);
-			mainWindow.ChangeTab(0);
+			mainWindowVM.ChangeTab(0);
 		}
 		private void Button_Click_InertiaEstimation(object sender, RoutedEventArgs e)
 		{
@@ -130,12 +130,12 @@ namespace MotorSupport
 		private void Button_Click_ParamList(object sender, RoutedEventArgs e)
 		{
 			_windowManage.Open(WindowManageType.ParameterList);
-			mainWindow.ChangeTab(0);
+			mainWindowVM.ChangeTab(0);
 		}
 		private void Button_Click_WaveformMain(object sender, RoutedEventArgs e)
 		{
 			_windowManage.Open(WindowManageType.Waveform);
-			mainWindow.ChangeTab(0);
+			mainWindowVM.ChangeTab(0);
 		}
 		private void Button_Click_FreqAnalyze(object sender, RoutedEventArgs e)
 		{

@@ -3137,8 +3137,7 @@ namespace MotorSupport.Comm
         public CommManage_Result DriverReset_AfterRead(int axis)
         {
             CommAreaRw commAreaRw = new CommAreaRw(axis);
-            CommManage_Result result = commAreaRw.ReadNormal(null, true);
-            return result;
+            return commAreaRw.ReadNormal(null, true);
         }
 
         /// <summary>
@@ -3148,8 +3147,8 @@ namespace MotorSupport.Comm
         public string ActionSave(int axis)
         {
             // アラームチェック
-            bool NG = AlarmManage.GetInstance().Check_ActionBefore(axis, AlarmManage_CheckBasic.Non, AlarmManage_CheckMode.Non, AlarmManage_CheckServo.ServoOff);
-            if (!NG)
+            bool isOk = AlarmManage.GetInstance().Check_ActionBefore(axis, AlarmManage_CheckBasic.Non, AlarmManage_CheckMode.Non, AlarmManage_CheckServo.ServoOff);
+            if (!isOk)
             {
                 return ActionSave_MsgInit();
             }

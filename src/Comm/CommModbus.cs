@@ -1076,10 +1076,8 @@ namespace MotorSupport.Comm
             sendData[length - 2] = crc[0];      // CRC (HI) 
             sendData[length - 1] = crc[1];      // CRC (LO)
 
-            // commtask_ only exists while waiting for a response
-            CommModbus_Result result = SendBuffSet(sendData);
-
-            return result;
+            // _commTask only exists while waiting for a response
+            return SendBuffSet(sendData);
         }
 
         /// <summary>
@@ -1105,9 +1103,7 @@ namespace MotorSupport.Comm
         /// <returns>16Bits Data</returns>
         private static int BufToShort(in byte[] buf, int startNum)
         {
-            int value;
-            value = buf[startNum] + buf[startNum + 1] * 256;
-            return value;
+            return buf[startNum] + buf[startNum + 1] * 256;
         }
 
         /// <summary>
@@ -1130,9 +1126,7 @@ namespace MotorSupport.Comm
         /// <returns>32Bit float</returns>
         private static double BufToFloat(in byte[] buf, int startNum)
         {
-            float value;
-            value = BitConverter.ToSingle(buf, startNum);
-            return value;
+            return BitConverter.ToSingle(buf, startNum);
         }
 
         /// <summary>

@@ -221,7 +221,7 @@ public class AlarmManage
 
                 // Position control requires the driver mode at address 2001 to be 3; speed control
                 // below requires it to be 2.
-                if (parametersPosition[0].Data != 3)
+                if (parametersPosition[0].Data != (int)CommManage_ModeControl.Position)
                 {
                     AlarmAdd(axis, 101); // モード不一致
                     AlarmEndSequence(); // エラー終了操作
@@ -251,7 +251,7 @@ public class AlarmManage
                     return false;
                 }
 
-                if (parametersSpeed[0].Data != 2)
+                if (parametersSpeed[0].Data != (int)CommManage_ModeControl.Speed)
                 {
                     AlarmAdd(axis, 101); // モード不一致
                     AlarmEndSequence(); // エラー終了操作
@@ -501,9 +501,7 @@ public class AlarmManage
 
         axis.Sort();
 
-        var axisArray = axis.ToArray();
-
-        return axisArray;
+        return axis.ToArray();
     }
 
 
