@@ -549,7 +549,6 @@ namespace MotorSupport.Display
         // その場合は、UI指定を最低周波数と考えて１回のみ実行する。
         private FFTParamDivideSet FFTCheckOneTimeExec()
         {
-            FFTParamDivideSet divideSet;
             // The cast to int truncates, which matches the integer-valued EndFreq computed in
             // FFTCalcRangeOnetime.
             double OnceSampling = (int)Math.Ceiling(fFTParamCSV.ValidRatio * MinFreq / fFTParamCSV.EffectiveHigherRate);
@@ -558,8 +557,7 @@ namespace MotorSupport.Display
             if (OnceSampling >= MaxFreq)
             {
                 // 1回の実行で完了
-                divideSet = FFTCalcRangeOnetime(MinFreq);
-                return divideSet;
+                return FFTCalcRangeOnetime(MinFreq);
             }
             else
             {
@@ -667,7 +665,7 @@ namespace MotorSupport.Display
             // The parameters are written before the sampling action starts. If the write fails, no
             // measurement is requested.
             status.result = _commManage.CommandWriteEx(rwParam_set, 10, loc_type, null, true);
-            if (status.result != 0)
+            if (status.result != CommManage_Result.Success)
             {
                 status.status = FreqAnalyzeStatusType.Error;
                 return status;
@@ -687,7 +685,7 @@ namespace MotorSupport.Display
                 // This only starts the measurement. The data arrives later in
                 // GetFreqSmaplesCallback, which sets fFTsampleDatas.finish.
                 status.result = _commManage.CommandAction_GetFreqSamples(AxisSelected, GetFreqSmaplesCallback);
-                if (status.result != 0)
+                if (status.result != CommManage_Result.Success)
                 {
                     status.status = FreqAnalyzeStatusType.Error;
                     return status;
@@ -703,14 +701,14 @@ namespace MotorSupport.Display
         {
             if (result == CommManage_Result.Success)
             {
-                SpecialDataFormat SafetyDataFormatRegVol = ParamManage.GetInstance().SpecialData_LoadFormat(AxisSelected, 10);
-                Dictionary<int, PType> SafetyDataLocType_regVol = SafetyDataFormatRegVol.GetLocationType();
+                SpecialDataFormat special_format = ParamManage.GetInstance().SpecialData_LoadFormat(AxisSelected, 10);
+                Dictionary<int, PType> loc_type = special_format.GetLocationType();
                 CommManage_RwParameter[] rwParam = new CommManage_RwParameter[]
                 { new CommManage_RwParameter { Axis = AxisSelected, Address = 0 },  // FFT結果データ数
                   new CommManage_RwParameter { Axis = AxisSelected, Address = 1 }   // FFT取得の成立状態
                 };
-                result = _commManage.CommandReadEx(rwParam, 10, SafetyDataLocType_regVol, null, true);
-                if (result != 0)
+                result = _commManage.CommandReadEx(rwParam, 10, loc_type, null, true);
+                if (result != CommManage_Result.Success)
                 {
                     ILog logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
                     logger.Error("通信結果が読み出せない。");
@@ -738,8 +736,8 @@ namespace MotorSupport.Display
                     rwParam[i] = new CommManage_RwParameter { Axis = AxisSelected, Address = Addr };
                     Addr += 2;
                 }
-                result = _commManage.CommandReadEx(rwParam, 10, SafetyDataLocType_regVol, null, true);
-                if (result != 0)
+                result = _commManage.CommandReadEx(rwParam, 10, loc_type, null, true);
+                if (result != CommManage_Result.Success)
                 {
                     ILog logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
                     logger.Error("通信結果が読み出せない。");
@@ -901,11 +899,10 @@ namespace MotorSupport.Display
                 // The dB gain scales each complex bin of the response (Signal2) by 10^(Gain/20),
                 // so the Gain2/Gain1 ratio moves by Gain dB.
                 double Gain = 20 * Math.Log10((1/mtrinf_Jpy));
-                FFTDatas addGainResult = new FFTDatas{
+                return new FFTDatas{
                     Signal1 = result.Signal1,
                     Signal2 = result.Signal2.Select(v => v * Math.Pow(10, Gain / 20)).ToArray()
                 };
-                return addGainResult;
             }
             else
             {
@@ -1128,8 +1125,8 @@ namespace MotorSupport.Display
 
                 // The ratio is signal 2 over signal 1. A zero magnitude in signal 1 gives
                 // infinity, and Log10 of zero gives negative infinity.
-                double gainLog10 = Gain2 / Gain1;
-                double gainLog10_v = Math.Log10(gainLog10);
+                double gainRatio = Gain2 / Gain1;
+                double gainLog10_v = Math.Log10(gainRatio);
                 double gainLog10_res = 20 * gainLog10_v;
                 // This converts the radian difference to degrees. Each Phase lies in (-π, π], so
                 // the difference lies in (-360, 360). A single ±360 correction brings it back into
@@ -1207,9 +1204,9 @@ namespace MotorSupport.Display
             if (end + 1 < combineResult.Count - 1)
             {
                 // currentResultの最低周波数の前後の値から線形補間してオフセット量を決める。
-                double Spline_Gain = (currnetResult[0].Freq - combineResult[end].Freq) / (combineResult[end + 1].Freq - combineResult[end].Freq);
-                double target_Gain = combineResult[end].Gain + (combineResult[end+1].Gain-combineResult[end].Gain) * Spline_Gain;
-                double target_Phase = combineResult[end].Phase + (combineResult[end + 1].Phase - combineResult[end].Phase) * Spline_Gain;
+                double ratio = (currnetResult[0].Freq - combineResult[end].Freq) / (combineResult[end + 1].Freq - combineResult[end].Freq);
+                double target_Gain = combineResult[end].Gain + (combineResult[end+1].Gain-combineResult[end].Gain) * ratio;
+                double target_Phase = combineResult[end].Phase + (combineResult[end + 1].Phase - combineResult[end].Phase) * ratio;
                 returndata.Freq = currnetResult[0].Freq;
                 returndata.Gain = currnetResult[0].Gain - target_Gain;
                 returndata.Phase = currnetResult[0].Phase - target_Phase;
@@ -1425,10 +1422,10 @@ namespace MotorSupport.Display
             double E1 = Math.Exp((data.p1.gain-data.p2.gain) / 20 / Math.Log10(Math.Exp(1)));
             double E2 = Math.Exp((data.p1.gain - data.p3.gain) / 20 / Math.Log10(Math.Exp(1)));
             double Center_Freq = Math.Sqrt((E1 * Math.Pow(data.p1.freq, 2) + Math.Pow(data.p2.freq, 2)) / (E1 + 1));
-            double UpperLimit = Math.Pow(Center_Freq, 2) * (Math.Pow(E2, 2) * Math.Pow(data.p1.freq, 2) - Math.Pow(data.p3.freq, 2));
-            double Underlimit = Math.Pow((Math.Pow(Center_Freq, 2) - Math.Pow(data.p3.freq, 2)), 2) - Math.Pow(E2, 2) * Math.Pow(Math.Pow(Center_Freq, 2) - Math.Pow(data.p1.freq, 2), 2);
+            double numerator = Math.Pow(Center_Freq, 2) * (Math.Pow(E2, 2) * Math.Pow(data.p1.freq, 2) - Math.Pow(data.p3.freq, 2));
+            double denominator = Math.Pow((Math.Pow(Center_Freq, 2) - Math.Pow(data.p3.freq, 2)), 2) - Math.Pow(E2, 2) * Math.Pow(Math.Pow(Center_Freq, 2) - Math.Pow(data.p1.freq, 2), 2);
             // If the ratio is negative, Sqrt returns NaN, which FreqAnalysisCalcPeak refuses.
-            double maxGain = Math.Sqrt(UpperLimit / Underlimit);
+            double maxGain = Math.Sqrt(numerator / denominator);
             resultdata.freq = Center_Freq;
             resultdata.gain = maxGain;
 
@@ -1551,9 +1548,9 @@ namespace MotorSupport.Display
             string FileName = DebugOutPath + "\\" + "GetWaves_" + set.StartFreq.ToString() + "_avg" + avgCount.ToString() + ".csv";
             // These files are written only when the CSV contains a Debug row. They go to
             // DebugOutPath, which FFTMain creates beforehand.
-            int datas = fFTsampleDatas.Signal1.Length;
-            CsvElement_2val[] csvData = new CsvElement_2val[datas];
-            for (int i = 0; i < datas; i++)
+            int dataNum = fFTsampleDatas.Signal1.Length;
+            CsvElement_2val[] csvData = new CsvElement_2val[dataNum];
+            for (int i = 0; i < dataNum; i++)
             {
                 csvData[i] = new CsvElement_2val
                 {
@@ -1589,9 +1586,9 @@ namespace MotorSupport.Display
             {
                 FileName = DebugOutPath + "\\" + fileTitle + set.StartFreq.ToString() + "_avg" + avgCount.ToString() + ".csv";
             }
-            int index = datas.Signal1.Length;
-            CsvElement_4val[] csvData = new CsvElement_4val[index];
-            for (int i = 0; i < index; i++)
+            int dataNum = datas.Signal1.Length;
+            CsvElement_4val[] csvData = new CsvElement_4val[dataNum];
+            for (int i = 0; i < dataNum; i++)
             {
                 csvData[i] = new CsvElement_4val
                 {
@@ -1606,9 +1603,9 @@ namespace MotorSupport.Display
         private void DebugDump_FFTResultDatas(string FileHead, List<FFTResultData> data)
         {
             string FileName = DebugOutPath + "\\" + FileHead + ".csv";
-            int datas = data.Count;
-            CsvElement_3val[] csvData = new CsvElement_3val[datas];
-            for (int i = 0; i < datas; i++)
+            int dataNum = data.Count;
+            CsvElement_3val[] csvData = new CsvElement_3val[dataNum];
+            for (int i = 0; i < dataNum; i++)
             {
                 csvData[i] = new CsvElement_3val
                 {

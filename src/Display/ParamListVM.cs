@@ -394,10 +394,10 @@ namespace MotorSupport.Display
 
             // 読み込み処理
             var commArea = new CommAreaRw(AxisSelected);
-            var wret = commArea.ReadNormal(CallbackRead);
-            if (wret != CommManage_Result.Success)
+            var rret = commArea.ReadNormal(CallbackRead);
+            if (rret != CommManage_Result.Success)
             {
-                StatusMessage = _commStatusMsg.StopComm(wret);
+                StatusMessage = _commStatusMsg.StopComm(rret);
             }
         }
 

@@ -30,7 +30,7 @@ namespace MotorSupport.Param
         public ProjectAxisParam AxisParam { get; set; }
 
         /// <summary>
-        ///     事前に実施した調整結果（test002）
+        ///     事前に実施した調整結果
         /// </summary>
         [DataMember(Order = 2)]
         public BackupAxisAdjustment Adjustment { get; set; }

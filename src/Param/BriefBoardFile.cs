@@ -233,8 +233,7 @@ namespace MotorSupport.Param
 				using (FileStream fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
 				{
 					DataContractJsonSerializer txtToJson = new DataContractJsonSerializer(typeof(BriefBoardParam));
-					BriefBoardParam read = txtToJson.ReadObject(fileStream) as BriefBoardParam;
-					return read;
+					return txtToJson.ReadObject(fileStream) as BriefBoardParam;
 				}
 			}
 			catch (Exception e)
@@ -266,12 +265,12 @@ namespace MotorSupport.Param
 			get
 			{
 				BriefBoardFile readBrief = new BriefBoardFile();
-				BriefBoardParam paramPath = readBrief.ReadBoardParam(FileBoard);
-				if (paramPath == null)
+				BriefBoardParam boardParam = readBrief.ReadBoardParam(FileBoard);
+				if (boardParam == null)
 				{
 					return "";
 				}
-				return paramPath.FileParamFormat;
+				return boardParam.FileParamFormat;
 			}
 		}
 	}

@@ -205,8 +205,8 @@ namespace MotorSupport.Param
 					FileSp01 = motorName + LastKeywordSp01,
 					FileSp02 = motorName + LastKeywordSp02,
 					FileTorqueSpeed = motorName + LastKeywordTn,
-					RotorInertia = (double)param[2222].Data * 1000000,
-					RatedTorque = (double)param[2216].Data
+					RotorInertia = param[2222].Data * 1000000,
+					RatedTorque = param[2216].Data
 				};
 				brief.Add(info);
 			}

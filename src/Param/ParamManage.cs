@@ -643,8 +643,8 @@ namespace MotorSupport.Param
             }
 
             //モータ用ファイルから取り込む
-            var btwMotor = new BriefMotorFile();
-            var dataMotor = btwMotor.ReadMotorParam(motor.FileParamPath);
+            var briefMotorFile = new BriefMotorFile();
+            var dataMotor = briefMotorFile.ReadMotorParam(motor.FileParamPath);
 
             foreach (var item in dataMotor)
             {
@@ -654,8 +654,8 @@ namespace MotorSupport.Param
             }
 
             //ボード用ファイルから取り込む
-            var btwBoard = new BriefBoardFile();
-            var dataBoard = btwBoard.ReadBoardParam(board.FileBoard);
+            var briefBoardFile = new BriefBoardFile();
+            var dataBoard = briefBoardFile.ReadBoardParam(board.FileBoard);
 
             // Board data is checked for null, motor data is not.
             if (dataBoard == null)
@@ -732,9 +732,7 @@ namespace MotorSupport.Param
         /// </summary>
         public bool InitProject()
         {
-            var isSuccess = InitMotorManage();
-
-            return isSuccess;
+            return InitMotorManage();
         }
 
         /// <summary>
@@ -841,9 +839,7 @@ namespace MotorSupport.Param
             }
 
             //ファイル書込み
-            var isSuccess = spf.SaveProject(fileName);
-
-            return isSuccess;
+            return spf.SaveProject(fileName);
         }
         #endregion
         #region 一律で与えられる周辺情報のデータマネージャ

@@ -261,9 +261,8 @@ namespace MotorSupport.Waveform
             // the label.
             if (sender.Equals(_xaxis))
             {
-                double index = _xaxis.ActualMajorStep;
-                string s = "[" + index + "/div]";
-                XaxisDivScale = s.ToString();
+                double majorStep = _xaxis.ActualMajorStep;
+                XaxisDivScale = "[" + majorStep + "/div]";
 
                 // プロパティ変更通知
                 OnPropertyChanged("XaxisDivScale");
@@ -279,8 +278,8 @@ namespace MotorSupport.Waveform
             {
                 if (sender.Equals(_waveformInfos[Count].Axis))
                 {
-                    double index = _waveformInfos[Count].Axis.ActualMajorStep;
-                    _waveDivText[Count] = index.ToString();
+                    double majorStep = _waveformInfos[Count].Axis.ActualMajorStep;
+                    _waveDivText[Count] = majorStep.ToString();
                 }
             }
 

@@ -109,7 +109,7 @@ namespace MotorSupport.Waveform
 
 
         // メインに渡す専用インスタンス
-        static WaveformMainVM GetWaveformMainVM;
+        static WaveformMainVM _waveformMainVM;
 
 
         #region ダイアログ情報
@@ -190,7 +190,7 @@ namespace MotorSupport.Waveform
                 _waveformTraceInfo[Count].ColorId = color[Count];
             }
 
-            GetWaveformMainVM.SetAxisName();
+            _waveformMainVM.SetAxisName();
 
             return true;
         }
@@ -205,7 +205,7 @@ namespace MotorSupport.Waveform
             _waveformTrigerInfo.TrigerType = type;
             _waveformTrigerInfo.AutoTriger = auto;
 
-            GetWaveformMainVM.SetTriggerTargetName
+            _waveformMainVM.SetTriggerTargetName
                 (GetWaveformViewName(wave));
 
             try
@@ -244,9 +244,7 @@ namespace MotorSupport.Waveform
             string unit = _commManage.GetWaveFormUnit
                 (traceTargetInfo.AxisId, traceTargetInfo.NameId);
 
-            string waveformViewName = axisHead + " - " + waveName + " " + unit;
-
-            return waveformViewName;
+            return axisHead + " - " + waveName + " " + unit;
         }
 
         //波形プロット開始しているか
@@ -258,7 +256,7 @@ namespace MotorSupport.Waveform
         //モデルにクラスのインスタンスを渡す(一次的対応)
         public static void SetMainVM(WaveformMainVM mainVM)
         {
-            GetWaveformMainVM = mainVM;
+            _waveformMainVM = mainVM;
         }
 
 
@@ -284,7 +282,7 @@ namespace MotorSupport.Waveform
                 _triggerRestCount = 1000;
 
                 // メインに渡す専用インスタンス
-                GetWaveformMainVM = mainVM;
+                _waveformMainVM = mainVM;
 
 
                 //送信内容
@@ -394,18 +392,18 @@ namespace MotorSupport.Waveform
                             _storeXvalue = 0;
 
                             int dataXvalue = 0;
-                            int dataYvalue = _storeCount;
+                            int slot = _storeCount;
                             // Renumbers the 500 samples up to the trigger back from 0, e.g. with 1
                             // ms sampling: trigger 0, then -1, -2 ... -499.
                             for (int Count = 0; Count < 500; Count++)
                             {
-                                _dataPoints[dataYvalue].x = dataXvalue;
+                                _dataPoints[slot].x = dataXvalue;
                                 dataXvalue -= _samplingTime;
 
-                                dataYvalue--;
-                                if (dataYvalue < 0)
+                                slot--;
+                                if (slot < 0)
                                 {
-                                    dataYvalue = 999;
+                                    slot = 999;
                                 }
 
                             }
@@ -427,16 +425,16 @@ namespace MotorSupport.Waveform
                             _storeXvalue = 0;
 
                             int dataXvalue = 0;
-                            int dataYvalue = _storeCount;
+                            int slot = _storeCount;
                             for (int Count = 0; Count < 500; Count++)
                             {
-                                _dataPoints[dataYvalue].x = dataXvalue;
+                                _dataPoints[slot].x = dataXvalue;
                                 dataXvalue -= _samplingTime;
 
-                                dataYvalue--;
-                                if (dataYvalue < 0)
+                                slot--;
+                                if (slot < 0)
                                 {
-                                    dataYvalue = 999;
+                                    slot = 999;
                                 }
                             }
                         }
@@ -455,14 +453,14 @@ namespace MotorSupport.Waveform
                             _storeXvalue = 0;
 
                             int dataXvalue = 0;
-                            int dataYvalue = _storeCount;
+                            int slot = _storeCount;
                             for (int Count = 0; Count < 500; Count++)
                             {
-                                _dataPoints[dataYvalue].x = dataXvalue;
+                                _dataPoints[slot].x = dataXvalue;
                                 dataXvalue -= _samplingTime;
 
-                                dataYvalue--;
-                                if (dataYvalue < 0)
+                                slot--;
+                                if (slot < 0)
                                 {
                                     break;
                                 }
@@ -584,11 +582,11 @@ namespace MotorSupport.Waveform
 
             if (obj == CommManage_Result.Success)
             {
-                GetWaveformMainVM.SetWaveform(_dataPoints, _storeCount, _samplingTime);
+                _waveformMainVM.SetWaveform(_dataPoints, _storeCount, _samplingTime);
             }
             else
             {
-                GetWaveformMainVM.UpdateTraceButtom(0);
+                _waveformMainVM.UpdateTraceButtom(0);
             }
 
             _startTggerd = false;
@@ -801,7 +799,7 @@ namespace MotorSupport.Waveform
                 double startTime = Double.MaxValue;
                 int startPoint = 0;
 
-                //[0]に小さい値が入ってたから、おこったトラブル
+                // 最小の x を持つ要素を開始点とする
                 for (int Count = 0; Count < 1000; Count++)
                 {
                     if (datas[Count] != null)
@@ -815,7 +813,7 @@ namespace MotorSupport.Waveform
                 }
 
                 // Uses the sampling time just read from the same file by UpdateReadInfo.
-                GetWaveformMainVM.SetWaveform(datas, startPoint, _samplingTime);
+                _waveformMainVM.SetWaveform(datas, startPoint, _samplingTime);
             }
 
 

@@ -206,8 +206,7 @@ namespace MotorSupport.Waveform
         public void UpdateAllInfo()
         {
             // Get Waveform Setting
-            var smtm = _waveformModel.GetWaveform_SamplingTime();
-            SamplingTimeText = smtm.ToString();
+            SamplingTimeText = _waveformModel.GetWaveform_SamplingTime().ToString();
 
             var traceInfo = _waveformModel.GetWaveform_TraceInfo();
             try
@@ -267,12 +266,11 @@ namespace MotorSupport.Waveform
         public Waveform_UnitItems GetWaveformUnitItem(int traceTarget)
         {
             var nameId = SelectWaveformNameItem[traceTarget].Id;
-            var unit = new Waveform_UnitItems()
+            return new Waveform_UnitItems()
             {
                 Id = nameId,
                 Unit = _commManage.GetWaveFormUnit(SelectAxisItem[traceTarget].Id, nameId)
 		    };
-            return unit;
         }
 
 
@@ -280,8 +278,7 @@ namespace MotorSupport.Waveform
         {
             // The position in this list is the trigger type Id, 0 to 4, sent to the device.
             // Reordering it changes the meaning of stored settings.
-            var tmp = new string[] { "立上りエッジ", "立下りエッジ", "変化エッジ", "レベル（以上）", "レベル（以下）" };
-            return tmp;
+            return new string[] { "立上りエッジ", "立下りエッジ", "変化エッジ", "レベル（以上）", "レベル（以下）" };
         }
 
 
@@ -305,8 +302,7 @@ namespace MotorSupport.Waveform
         {
             // The position is the Id, 0 to 3, and is used as the slot index into the axis and
             // waveform lists.
-            var tmp = new string[] { "データトレース1", "データトレース2", "データトレース3", "データトレース4" };
-            return tmp;
+            return new string[] { "データトレース1", "データトレース2", "データトレース3", "データトレース4" };
         }
 
         public ObservableCollection<Waveform_TraceName> GetWaveformTraceName()
