@@ -256,7 +256,7 @@ namespace MotorSupport.ResolverTest
             // Row 0 is always the uncorrected baseline, with all correction values zero.
             // AngleErrorTest_MakeResultMsg reads it as "before" and counts the short and full rows
             // from index 1.
-            AngleErrorTest_CsvElement con1 = new AngleErrorTest_CsvElement()
+            AngleErrorTest_CsvElement baseline = new AngleErrorTest_CsvElement()
             {
                 Pattern = "補正なし",
                 CsigShift = 0,
@@ -264,7 +264,7 @@ namespace MotorSupport.ResolverTest
                 CsigCcgsl = 0,
                 AngleError = 0
             };
-            _angleErrorTest.Add(con1);
+            _angleErrorTest.Add(baseline);
 
             _fullAdjust_SearchData.Clear();
 
@@ -606,7 +606,7 @@ namespace MotorSupport.ResolverTest
 
             // Indexes 3, 4 and 8 of the extra parameter block hold the correction phase, amplitude
             // and gain select. Changing the block id AdjustParam_Id would shift them.
-            AngleErrorTest_CsvElement con1 = new AngleErrorTest_CsvElement()
+            AngleErrorTest_CsvElement row = new AngleErrorTest_CsvElement()
             {
                 Pattern = _patName,
                 CsigShift = (int)readData[3].Data,
@@ -614,7 +614,7 @@ namespace MotorSupport.ResolverTest
                 CsigCcgsl = (int)readData[8].Data,
                 AngleError = 0
             };
-            _angleErrorTest.Add(con1);
+            _angleErrorTest.Add(row);
         }
 
         private CommManage_Result CsigAdjust_ShortAdjust_Ptp(int axis, int shortAdjust_Skip)
@@ -631,9 +631,9 @@ namespace MotorSupport.ResolverTest
             {
                 return result;
             }
-            // The target moves forward by 360 divided by motor parameter 2015, times the skip. For
-            // example, with a parameter value of 4 and a skip of 1, it moves 90.
-            ptpValue += 360.0 / _paramManage.MotorInfo[_axis][2015].Data * shortAdjust_Skip;
+            // The target moves forward by 360 divided by the PulseNum motor parameter, times the
+            // skip. For example, with a parameter value of 4 and a skip of 1, it moves 90.
+            ptpValue += 360.0 / _paramManage.MotorInfo[_axis][(int)ParamManage.InfoAddress.PulseNum].Data * shortAdjust_Skip;
 
             result = _commManage.WritePtpConfig(_axis, 100, 30);
             if (result != CommManage_Result.Success)
@@ -671,23 +671,23 @@ namespace MotorSupport.ResolverTest
 
         private bool CsigAdjust_CheckAlerm()
         {
-            AlermManage msg = AlermManage.GetInstance();
-            WindowManage win = WindowManage.GetInstance();
+            AlermManage alermManage = AlermManage.GetInstance();
+            WindowManage windowManage = WindowManage.GetInstance();
 
             if (!_commManage.IsOpen())
             {
                 // -1 as the slave and 101 as the number report a closed connection rather than a
                 // drive error.
-                msg.addCurrentAlerm(-1, 101);
-                win.MainWindow_ShowAlerm();
+                alermManage.addCurrentAlerm(-1, 101);
+                windowManage.MainWindow_ShowAlerm();
                 return true;
             }
 
             if (_commManage.CheckErrorInfo(_axis, out int errorNo, out string _))
             {
                 int slave = _paramManage.AxisInfo[_axis].SlaveAddress;
-                msg.addCurrentAlerm(slave, errorNo);
-                win.MainWindow_ShowAlerm();
+                alermManage.addCurrentAlerm(slave, errorNo);
+                windowManage.MainWindow_ShowAlerm();
                 return true;
             }
             return false;
@@ -809,8 +809,7 @@ namespace MotorSupport.ResolverTest
             // Angle error is (max - min) / (max + min), converted from radians to degrees. For
             // example, max 1.05 and min 0.95 give 0.10 / 2.00 = 0.05 rad, or about 2.86 degrees.
             // Equal max and min give 0.
-            double angle = ampDiff / ampSum * 360.0 / (2.0 * Math.PI);
-            return angle;
+            return ampDiff / ampSum * 360.0 / (2.0 * Math.PI);
         }
 
         private bool AngleErrorTest_ChangeMode(int axis, bool modePosition)
@@ -893,9 +892,9 @@ namespace MotorSupport.ResolverTest
 
             var param1 = new[]
             {
-                new CommManage_RwParameter() { Axis = axis, Address = 2093, Data = csigShift },
-                new CommManage_RwParameter() { Axis = axis, Address = 2094, Data = csigAmp },
-                new CommManage_RwParameter() { Axis = axis, Address = 2095, Data = csigCcgsl },
+                new CommManage_RwParameter() { Axis = axis, Address = (int)ParamManage.InfoAddress.CorrectionSigPhase, Data = csigShift },
+                new CommManage_RwParameter() { Axis = axis, Address = (int)ParamManage.InfoAddress.CorrectionAmp, Data = csigAmp },
+                new CommManage_RwParameter() { Axis = axis, Address = (int)ParamManage.InfoAddress.CorrectionGain, Data = csigCcgsl },
             };
             ans = _commManage.CommandWrite(param1);
             if (ans != CommManage_Result.Success)
@@ -1124,7 +1123,7 @@ namespace MotorSupport.ResolverTest
                     return result;
                 }
 
-                var con1 = new FullAdjust_FileOut_CsvElement()
+                var searchPoint = new FullAdjust_FileOut_CsvElement()
                 {
                     Pattern = patName,
                     SearchMethod = ((int)readParam[0].Data == 1) ? "位相" : "振幅",
@@ -1133,7 +1132,7 @@ namespace MotorSupport.ResolverTest
                     SpeedMin = readParam[3].Data,
                     SpeedMax = readParam[4].Data,
                 };
-                _fullAdjust_SearchData.Add(con1);
+                _fullAdjust_SearchData.Add(searchPoint);
             }
 
             return CommManage_Result.Success;

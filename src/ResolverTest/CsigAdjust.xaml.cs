@@ -328,7 +328,7 @@ namespace MotorSupport.ResolverTest
             }
 
             //移動先計算
-            double endLoc = startLoc + ((360d / _paramManage.MotorInfo[_axis][2015].Data) * shortAdjust_Skip);
+            double endLoc = startLoc + ((360d / _paramManage.MotorInfo[_axis][(int)ParamManage.InfoAddress.PulseNum].Data) * shortAdjust_Skip);
             // Move settings written before the positioning command.
             result = _commManage.WritePtpConfig(_axis, 100, 30);
             if (result != CommManage_Result.Success)

@@ -120,9 +120,9 @@ namespace MotorSupport.ResolverTest
             // axis.
             CommManage_RwParameter[] writeParams =
             [
-                new CommManage_RwParameter() { Axis=AxisSelected, Address=2093, Data=CsigShift },
-                new CommManage_RwParameter() { Axis=AxisSelected, Address=2094, Data=CsigAmp },
-                new CommManage_RwParameter() { Axis=AxisSelected, Address=2095, Data=CsigCcgsl }
+                new CommManage_RwParameter() { Axis=AxisSelected, Address=(int)ParamManage.InfoAddress.CorrectionSigPhase, Data=CsigShift },
+                new CommManage_RwParameter() { Axis=AxisSelected, Address=(int)ParamManage.InfoAddress.CorrectionAmp, Data=CsigAmp },
+                new CommManage_RwParameter() { Axis=AxisSelected, Address=(int)ParamManage.InfoAddress.CorrectionGain, Data=CsigCcgsl }
             ];
             //設定
             CommManage_Result result = _commManage.CommandWrite(writeParams);

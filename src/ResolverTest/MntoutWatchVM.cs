@@ -183,7 +183,7 @@ namespace MotorSupport.ResolverTest
             // The sweep runs off the UI thread so the window stays responsive. The axis, distance
             // and division are passed as values here, so edits made during the run do not affect
             // it.
-            var task = Task.Run(() => MntoutWatch(AxisSelected, WatchDistance, WatchDivision));
+            Task.Run(() => MntoutWatch(AxisSelected, WatchDistance, WatchDivision));
         }
 
         private void MntoutWatch(int axis, double distance, int division)
@@ -227,9 +227,9 @@ namespace MotorSupport.ResolverTest
             }
 
             // レジスタ読み出し
-            CommManage_RwParameter[] d1 = { new CommManage_RwParameter { Axis = axis, Address = 2096, Data = 1 } };
-            CommManage_RwParameter[] d2 = { new CommManage_RwParameter { Axis = axis, Address = 3018 } };
-            CommManage_RwParameter[] d3 =
+            CommManage_RwParameter[] measureStart = { new CommManage_RwParameter { Axis = axis, Address = 2096, Data = 1 } };
+            CommManage_RwParameter[] measureState = { new CommManage_RwParameter { Axis = axis, Address = 3018 } };
+            CommManage_RwParameter[] measureResult =
             {
                 new CommManage_RwParameter { Axis = axis, Address = 3220 },
                 new CommManage_RwParameter { Axis = axis, Address = 3222 },
@@ -241,9 +241,9 @@ namespace MotorSupport.ResolverTest
                 new CommManage_RwParameter { Axis = axis, Address = 3234 },
                 new CommManage_RwParameter { Axis = axis, Address = 3236 },
             };
-            CommManage_RwParameter[] d4 = { new CommManage_RwParameter { Axis = axis, Address = 2096, Data = 0 } };
+            CommManage_RwParameter[] measureStop = { new CommManage_RwParameter { Axis = axis, Address = 2096, Data = 0 } };
 
-            CommManage_RwParameter[] d5 = { new CommManage_RwParameter { Axis = axis, Address = 1001 } };
+            CommManage_RwParameter[] inPosition = { new CommManage_RwParameter { Axis = axis, Address = 1001 } };
 
             var OutData = new List<MntoutWatch_CsvElement>();                               // ファイル出力用
 
@@ -278,8 +278,8 @@ namespace MotorSupport.ResolverTest
                 {
                     do
                     {
-                        result = _commManage.CommandRead(d5, null, true);
-                    } while ((result == CommManage_Result.Success) && (d5[0].Data == 0));
+                        result = _commManage.CommandRead(inPosition, null, true);
+                    } while ((result == CommManage_Result.Success) && (inPosition[0].Data == 0));
 
                     if (result != CommManage_Result.Success)
                     {
@@ -289,7 +289,7 @@ namespace MotorSupport.ResolverTest
 
                 // Writing 1 to 2096 starts a measurement. Register 3018 is then polled until it
                 // reads 3.
-                result = _commManage.CommandWrite(d1, null, true);
+                result = _commManage.CommandWrite(measureStart, null, true);
 
                 if (result != CommManage_Result.Success)
                 {
@@ -298,8 +298,8 @@ namespace MotorSupport.ResolverTest
 
                 do
                 {
-                    result = _commManage.CommandRead(d2, null, true);
-                } while ((result == CommManage_Result.Success) && (d2[0].Data != 3));
+                    result = _commManage.CommandRead(measureState, null, true);
+                } while ((result == CommManage_Result.Success) && (measureState[0].Data != 3));
 
                 if (result != CommManage_Result.Success)
                 {
@@ -308,7 +308,7 @@ namespace MotorSupport.ResolverTest
 
                 // The nine registers are read in one request. Their order matches the CSV columns
                 // UpperAve through Rms.
-                result = _commManage.CommandRead(d3, null, true);
+                result = _commManage.CommandRead(measureResult, null, true);
 
                 if (result != CommManage_Result.Success)
                 {
@@ -317,20 +317,20 @@ namespace MotorSupport.ResolverTest
 
                 OutData.Add(new MntoutWatch_CsvElement {
                     Num = i,
-                    UpperAve = d3[0].Data,
-                    UpperMax = d3[1].Data,
-                    UpperMin = d3[2].Data,
-                    UpperSigma = d3[3].Data,
-                    LowerAve = d3[4].Data,
-                    LowerMax = d3[5].Data,
-                    LowerMin = d3[6].Data,
-                    LowerSigma = d3[7].Data,
-                    Rms = d3[8].Data,
+                    UpperAve = measureResult[0].Data,
+                    UpperMax = measureResult[1].Data,
+                    UpperMin = measureResult[2].Data,
+                    UpperSigma = measureResult[3].Data,
+                    LowerAve = measureResult[4].Data,
+                    LowerMax = measureResult[5].Data,
+                    LowerMin = measureResult[6].Data,
+                    LowerSigma = measureResult[7].Data,
+                    Rms = measureResult[8].Data,
                 });
 
                 // Register 2096 is written back to 0 before the next step, so every step starts a
                 // fresh measurement.
-                result = _commManage.CommandWrite(d4, null, true);
+                result = _commManage.CommandWrite(measureStop, null, true);
                 if (result != CommManage_Result.Success)
                 {
                     break;

@@ -405,7 +405,7 @@ namespace MotorSupport.ZalvaFen
                     // The capture preset fills 100 rows, one per ring-buffer slot, with Address
                     // used only as a slot index.
                     TestTable = new ObservableCollection<TestItem>() {};
-                    for(int i=0; i<100; i++)
+                    for(int i=0; i<_storeData.Length; i++)
                     {
                         TestTable.Add(new TestItem { Axis = 0, Address = i,    Data = -1 });
                     }
@@ -720,8 +720,7 @@ namespace MotorSupport.ZalvaFen
 
         private SpecialDataFormat GetSpecialDataFormat(int id)
         {
-            SpecialDataFormat sdformat = ParamManage.GetInstance().SpecialData_LoadFormat(0, id);
-            return sdformat;
+            return ParamManage.GetInstance().SpecialData_LoadFormat(0, id);
         }
         #endregion
 

@@ -24,10 +24,10 @@ namespace MotorSupport.ZalvaFen
             }
             set
             {
-                int a = int.Parse(value);
+                int address = int.Parse(value);
                 // Equal values raise no change notification.
-                if (_axisAddress == a) return;
-                _axisAddress = a;
+                if (_axisAddress == address) return;
+                _axisAddress = address;
                 OnPropertyChanged(nameof(AxisAddress));
             }
         }
@@ -201,9 +201,8 @@ namespace MotorSupport.ZalvaFen
                     return;
                 }
 
-                var array = result.ReadData;
                 // Only the first register word is used, cast to int.
-                MotorData[sequenceNo].DataI = (int)array[0];
+                MotorData[sequenceNo].DataI = (int)result.ReadData[0];
 
             }
             sw.Stop();

@@ -20,32 +20,32 @@ namespace MotorSupport.ZalvaFen
         private void Button_Click_ParamList(object sender, RoutedEventArgs e)
         {
             // As an owned window it stays on top of the launcher and is closed along with it.
-            PreParamList setSopeWindow = new PreParamList { Owner = this };
-            setSopeWindow.Show();
+            PreParamList window = new PreParamList { Owner = this };
+            window.Show();
         }
 
         private void Button_Click_Modbust(object sender, RoutedEventArgs e)
         {
-            CommModbusTest setSopeWindow = new CommModbusTest { Owner = this };
-            setSopeWindow.Show();
+            CommModbusTest window = new CommModbusTest { Owner = this };
+            window.Show();
         }
 
         private void Button_Click_CommManageTest(object sender, RoutedEventArgs e)
         {
-            CommManageTest setSopeWindow = new CommManageTest { Owner = this };
-            setSopeWindow.Show();
+            CommManageTest window = new CommManageTest { Owner = this };
+            window.Show();
         }
 
         private void Button_Click_DataUpdate(object sender, RoutedEventArgs e)
         {
-            ParamUpdate setSopeWindow = new ParamUpdate { Owner = this };
-            setSopeWindow.Show();
+            ParamUpdate window = new ParamUpdate { Owner = this };
+            window.Show();
         }
 
         private void Button_Click_StyleTrial(object sender, RoutedEventArgs e)
         {
-            StyleTrial setSopeWindow = new StyleTrial { Owner = this };
-            setSopeWindow.Show();
+            StyleTrial window = new StyleTrial { Owner = this };
+            window.Show();
         }
     }
 }

@@ -241,16 +241,16 @@ namespace MotorSupport.ZalvaFen
         /// </summary>
         private void DataChange()
         {
-            Random deteministic;
+            Random random;
 
-            deteministic = new Random();
+            random = new Random();
 
             // The upper bound is exclusive, so the value is 0 to 999.
-            var ran = deteministic.Next(0, 1000);
+            var value = random.Next(0, 1000);
 
-            Console.WriteLine("[Change value] " + ran.ToString());
+            Console.WriteLine("[Change value] " + value.ToString());
 
-            _paramManage.MotorInfo[0][0].Data = ran;
+            _paramManage.MotorInfo[0][0].Data = value;
         }
 
         private void FileSave()
