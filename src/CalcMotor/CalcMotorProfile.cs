@@ -14,9 +14,7 @@ namespace MotorSupport.CalcMotor
 		public static List<CalcMotorPlotData> CalcRotaryReducer(double gearRatio, double maxSpeed, double accelerationTime, double distance)
 		{
 			var cm = CalcMotorSelect.GetInstance();
-			var plotdatas = cm.CalcMotorPlotDatasRotaryReducer(gearRatio, maxSpeed, accelerationTime, distance);
-
-			return plotdatas;
+			return cm.CalcMotorPlotDatasRotaryReducer(gearRatio, maxSpeed, accelerationTime, distance);
 		}
 		/// <summary>
 		/// The ball-screw plot here ignores pitch, so speeds come back in degree-based units like
@@ -25,9 +23,7 @@ namespace MotorSupport.CalcMotor
 		public static List<CalcMotorPlotData> CalcBallScew(double gearRatio, double maxSpeed, double accelerationTime, double distance)
 		{
 			var cm = CalcMotorSelect.GetInstance();
-			var plotdatas = cm.CalcMotorPlotDatasBallScewWoPitch(gearRatio, maxSpeed, accelerationTime, distance);
-
-			return plotdatas;
+			return cm.CalcMotorPlotDatasBallScewWoPitch(gearRatio, maxSpeed, accelerationTime, distance);
 		}
 	}
 }

@@ -94,7 +94,7 @@ namespace MotorSupport.CalcMotor
 		public double CalcBallScrewInertia(double diameter, double length, double density)
 		{
 			// Solid shaft: J = π/32·ρ·L·D⁴, with /1e9 rescaling the length and diameter units.
-			double inertia = (3.141592653589793 / 32) * density * length * Math.Pow(diameter, 4) / 1e9;
+			double inertia = (Math.PI / 32) * density * length * Math.Pow(diameter, 4) / 1e9;
 			
 			return inertia;
 		}
@@ -127,7 +127,7 @@ namespace MotorSupport.CalcMotor
 		{
 			double angular = CalcMotorMaxSpeedRotaryReducer(gearRatio, maxspeed);
 			// Converts rad/s back to rpm. Example: 2π rad/s gives 60.
-			double speed = (angular * 60) / (2.0 * 3.141592653589793);
+			double speed = (angular * 60) / (2.0 * Math.PI);
 
 			return speed;
 		}
@@ -156,7 +156,7 @@ namespace MotorSupport.CalcMotor
 		{
 			// Output rpm times gear ratio gives motor rad/s. Example: 60 and ratio 10 give 20π,
 			// about 62.83.
-			double angular = maxspeed * 2.0 * 3.141592653589793 * gearRatio / 60.0;
+			double angular = maxspeed * 2.0 * Math.PI * gearRatio / 60.0;
 
 			return angular;
 		}
@@ -240,7 +240,7 @@ namespace MotorSupport.CalcMotor
 			double torque = CalcMaxTorqueWithLoadRotaryReducer(rotorInertia, reducerInertia, gearRatio, maxspeed, reduceEfficiency, accelerationTime, loadInertia, loadTorque);
 			double rpm = CalcMaxRpmRotaryReducer(gearRatio, maxspeed);
 			// Power P = 2π·T·n/60, with n in rpm.
-			double output = 2.0 * 3.141592653589793 * torque * rpm / 60.0;
+			double output = 2.0 * Math.PI * torque * rpm / 60.0;
 
 			return output;
 		}
@@ -255,7 +255,7 @@ namespace MotorSupport.CalcMotor
 		{
 			// Output degrees times gear ratio gives motor radians. Example: 180 and ratio 2 give
 			// 2π.
-			double distanceTmp = movement * gearRatio * 3.141592653589793 / 180.0;
+			double distanceTmp = movement * gearRatio * Math.PI / 180.0;
 
 			return distanceTmp;
 		}
@@ -267,7 +267,7 @@ namespace MotorSupport.CalcMotor
 		/// <param name="maxspeed"></param>
 		/// <param name="accelerationTime"></param>
 		/// <returns></returns>
-		public double CalcAngularVelocityRotaryReducer(double gearRatio, double maxspeed, double accelerationTime)
+		public double CalcAngularAccelerationRotaryReducer(double gearRatio, double maxspeed, double accelerationTime)
 		{
 			double angulurMax = CalcMotorMaxSpeedRotaryReducer(gearRatio, maxspeed);
 			// The ×1000 means accelerationTime is in milliseconds. Example: 100 rad/s over 50 ms
@@ -289,14 +289,14 @@ namespace MotorSupport.CalcMotor
 		{
 			double angurarMax = CalcMotorMaxSpeedRotaryReducer(gearRatio, maxspeed);
 			double distance = CalcMotorMovementRotaryReducer(gearRatio, movement);
-			double angularAcceleration = CalcAngularVelocityRotaryReducer(gearRatio, maxspeed, accelerationTime);
+			double angularAcceleration = CalcAngularAccelerationRotaryReducer(gearRatio, maxspeed, accelerationTime);
 
 			var datas = CalcMotorPlotDatas(distance, angurarMax, accelerationTime, angularAcceleration);
 
 			foreach (var data in datas)
 			{
 				// Converts motor rad/s back to output rpm: ×60/(2π), then ÷ the gear ratio.
-				data.speed = data.speed * 30 / (gearRatio * 3.141592653589793);       // (2π Rev)/(min) to (60/2π) min-1
+				data.speed = data.speed * 30 / (gearRatio * Math.PI);       // (2π Rev)/(min) to (60/2π) min-1
 			}
 
 
@@ -313,7 +313,7 @@ namespace MotorSupport.CalcMotor
 		{
 			// Lead in mm becomes metres moved per radian. Example: a 10 mm pitch gives about
 			// 0.0015915.
-			double ratio = (pitch / 1000) / (2.0 * 3.141592653589793);
+			double ratio = (pitch / 1000) / (2.0 * Math.PI);
 
 			return ratio;
 		}
@@ -383,7 +383,7 @@ namespace MotorSupport.CalcMotor
 		public double CalcMaxRpmBallScrew(double pitch, double gearRatio, double maxspeed)
 		{
 			double angular = CalcMotorMaxSpeedBallScrew(pitch, gearRatio, maxspeed);
-			double speed = (angular * 60) / (2.0 * 3.141592653589793);
+			double speed = (angular * 60) / (2.0 * Math.PI);
 
 			return speed;
 		}
@@ -491,7 +491,7 @@ namespace MotorSupport.CalcMotor
 		{
 			double torque = CalcMaxTorqueWithLoadBallScrew(tableWeight, loadWeight, pitch, rotorInertia, reducerInertia, ballScrewInertia, gearRatio, ballScrewEfficiency, friction, maxspeed, accelerationTime);
 			double rpm = CalcMaxRpmBallScrew(pitch, gearRatio, maxspeed);
-			double output = 2.0 * 3.141592653589793 * torque * rpm / 60.0;
+			double output = 2.0 * Math.PI * torque * rpm / 60.0;
 
 			return output;
 		}
@@ -520,7 +520,7 @@ namespace MotorSupport.CalcMotor
 		/// <param name="gearRatio"></param>
 		/// <param name="accelerationTime"></param>
 		/// <returns></returns>
-		public double CalcAngularVelocityBallScrew(double pitch, double maxspeed, double gearRatio, double accelerationTime)
+		public double CalcAngularAccelerationBallScrew(double pitch, double maxspeed, double gearRatio, double accelerationTime)
 		{
 			double angulurMax = CalcMotorMaxSpeedBallScrew(pitch, gearRatio, maxspeed);
 			double angularAcceleration = angulurMax * 1000 / accelerationTime;
@@ -543,7 +543,7 @@ namespace MotorSupport.CalcMotor
 			double distance = CalcMotorMovementBallScrew(pitch, gearRatio, movement);
 			// The arguments are passed in the order (pitch, gearRatio, maxspeed, …), but the
 			// callee's order is (pitch, maxspeed, gearRatio, …).
-			double angularAcceleration = CalcAngularVelocityBallScrew(pitch, gearRatio, maxspeed, accelerationTime);
+			double angularAcceleration = CalcAngularAccelerationBallScrew(pitch, gearRatio, maxspeed, accelerationTime);
 
 
 			var datas = CalcMotorPlotDatas(distance, angurarMax, accelerationTime, angularAcceleration);
@@ -551,7 +551,7 @@ namespace MotorSupport.CalcMotor
 			foreach (var data in datas)
 			{
 				// Rescales each plotted speed by pitch/(2π·gearRatio).
-				data.speed = data.speed * pitch / (2.0 * 3.141592653589793 * gearRatio);     // [rad/s] to [mm/s]
+				data.speed = data.speed * pitch / (2.0 * Math.PI * gearRatio);     // [rad/s] to [mm/s]
 			}
 
 			return datas;
@@ -569,8 +569,8 @@ namespace MotorSupport.CalcMotor
 		{
 			// maxspeed is treated as deg/s at the output and converted to motor rad/s, with no
 			// pitch involved.
-			double angurarMax =  maxspeed * gearRatio * 3.141592653589793 / 180.0;
-			double distance = (movement * gearRatio * 3.141592653589793) / 180.0; 
+			double angurarMax =  maxspeed * gearRatio * Math.PI / 180.0;
+			double distance = (movement * gearRatio * Math.PI) / 180.0; 
 			double angularAcceleration = angurarMax * 1000 / accelerationTime;
 
 			var datas = CalcMotorPlotDatas(distance, angurarMax, accelerationTime, angularAcceleration);
@@ -578,7 +578,7 @@ namespace MotorSupport.CalcMotor
 			foreach (var data in datas)
 			{
 				// Converts motor rad/s back to output deg/s.
-				data.speed = data.speed * 180 / (gearRatio * 3.141592653589793);     // [rad/s] to [deg/s]
+				data.speed = data.speed * 180 / (gearRatio * Math.PI);     // [rad/s] to [deg/s]
 			}
 
 			return datas;

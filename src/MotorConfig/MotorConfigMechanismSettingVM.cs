@@ -103,8 +103,8 @@ namespace MotorSupport.MotorConfig
         public void ActionNext()
         {
             this._model.SetMotorConfigMechanism(this.SelectType.Type, this._gearRatioM, this._gearRatioN, this._pitch);
-            // Index 3 is the direction and position page in PageList.
-            MotorConfigPageManage.mainWin.NavigationService.Navigate(MotorConfigPageManage.PageList[3]);
+            // MotorConfig_Pages.Transmission (index 3) is the direction and position page in PageList.
+            MotorConfigPageManage.mainWin.NavigationService.Navigate(MotorConfigPageManage.PageList[(int)MotorConfig_Pages.Transmission]);
         }
     }
 }

@@ -590,8 +590,7 @@ namespace MotorSupport.MotorConfig
             }
 
             CommAreaRw commAreaRw = new CommAreaRw(axisTarget);
-            CommManage_Result _result = commAreaRw.WriteNormal(null);
-            return _result;
+            return commAreaRw.WriteNormal(null);
         }
 
         // 故障検出無効設定で使用する関数
@@ -627,8 +626,6 @@ namespace MotorSupport.MotorConfig
         // 調整用オートアジャストメントの実施で使う関数
         private CommManage_Result CommWrite_AutoAdjustment(int axisTarget, int adjustmentType)
         {
-            CommManage_Result _result;
-
             // Mode passed to ProductAutoAdjustment: 5 for EasyCorrection, 0 for DetailCorrection,
             // 6 for any other choice, such as Execute.
             int mode = 6;
@@ -642,8 +639,7 @@ namespace MotorSupport.MotorConfig
             }
 
             CommAreaRw commAreaRw = new CommAreaRw(axisTarget);
-            _result = commAreaRw.ProductAutoAdjustment(mode);
-            return _result;
+            return commAreaRw.ProductAutoAdjustment(mode);
         }
 
     }

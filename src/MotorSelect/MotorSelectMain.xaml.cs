@@ -61,8 +61,7 @@ namespace MotorSupport.MotorSelect
 				// This parse uses the current thread culture for the decimal separator, not the
 				// culture passed in. NumberStyles.Float accepts exponents but not thousands
 				// separators.
-				var val2 = Double.Parse(val, NumberStyles.Float);
-				return val2;
+				return Double.Parse(val, NumberStyles.Float);
 			}
 			catch
 			{

@@ -160,11 +160,11 @@ namespace MotorSupport.MotorSelect
 			// the data was already stored.
 			if (_model.GetMechanismType() == MechanismType.RotaryReducer)
             {
-				MotorSelectPageManage.mainWin.NavigationService.Navigate(MotorSelectPageManage.PageList[2]);
+				MotorSelectPageManage.mainWin.NavigationService.Navigate(MotorSelectPageManage.PageList[(int)MotorSelectPageNum.RotaryReducerCondition]);
 			}
 			else if (_model.GetMechanismType() == MechanismType.BallScrew)
 			{
-				MotorSelectPageManage.mainWin.NavigationService.Navigate(MotorSelectPageManage.PageList[3]);
+				MotorSelectPageManage.mainWin.NavigationService.Navigate(MotorSelectPageManage.PageList[(int)MotorSelectPageNum.BallScrewCondition]);
 			}
 		}
 
@@ -178,8 +178,8 @@ namespace MotorSupport.MotorSelect
 			{
 				_model.SetMotorSelectDataBallScrew_OperationCondition(balldata);
 			}
-			// Next goes to page 5 whatever the mechanism type is.
-			MotorSelectPageManage.mainWin.NavigationService.Navigate(MotorSelectPageManage.PageList[5]);
+			// Next goes to the MotorChoice page whatever the mechanism type is.
+			MotorSelectPageManage.mainWin.NavigationService.Navigate(MotorSelectPageManage.PageList[(int)MotorSelectPageNum.MotorChoice]);
 		}
 
 		/// <summary>

@@ -128,15 +128,15 @@ namespace MotorSupport.MotorSelect
 
 		public void ActionPrev()
 		{
-			// Stores the data in the model before navigating back to page 1.
+			// Stores the data in the model before navigating back to the Mechanism page.
 			_model.SetMotorSelectData_RotaryReducer(data);
-			MotorSelectPageManage.mainWin.NavigationService.Navigate(MotorSelectPageManage.PageList[1]);
+			MotorSelectPageManage.mainWin.NavigationService.Navigate(MotorSelectPageManage.PageList[(int)MotorSelectPageNum.Mechanism]);
 		}
 
 		public void ActionNext()
 		{
 			_model.SetMotorSelectData_RotaryReducer(data);
-			MotorSelectPageManage.mainWin.NavigationService.Navigate(MotorSelectPageManage.PageList[4]);
+			MotorSelectPageManage.mainWin.NavigationService.Navigate(MotorSelectPageManage.PageList[(int)MotorSelectPageNum.OperationCondition]);
 		}
 	}
 }

@@ -30,8 +30,8 @@ namespace MotorSupport.MotorSelect
 
 		public void ActionNewSetting()
         {
-			// A new setting starts at page 1, the mechanism choice.
-			MotorSelectPageManage.mainWin.NavigationService.Navigate(MotorSelectPageManage.PageList[1]);
+			// A new setting starts at the Mechanism page.
+			MotorSelectPageManage.mainWin.NavigationService.Navigate(MotorSelectPageManage.PageList[(int)MotorSelectPageNum.Mechanism]);
 		}
 
 		public void ActionFileOpen()
@@ -40,8 +40,8 @@ namespace MotorSupport.MotorSelect
 			// means ball screw.
 			int ret = _model.MotorSelectReadFile();
 			if (ret == -1) return;	//キャンセルはここから抜ける
-			else if(ret == 0) MotorSelectPageManage.mainWin.NavigationService.Navigate(MotorSelectPageManage.PageList[2]); //回転モータ(減速機付き)
-			else MotorSelectPageManage.mainWin.NavigationService.Navigate(MotorSelectPageManage.PageList[3]); //ボールネジ
+			else if(ret == (int)MechanismType.RotaryReducer) MotorSelectPageManage.mainWin.NavigationService.Navigate(MotorSelectPageManage.PageList[(int)MotorSelectPageNum.RotaryReducerCondition]); //回転モータ(減速機付き)
+			else MotorSelectPageManage.mainWin.NavigationService.Navigate(MotorSelectPageManage.PageList[(int)MotorSelectPageNum.BallScrewCondition]); //ボールネジ
 		}
 	}
 }

@@ -54,8 +54,8 @@ namespace MotorSupport.Product
 			{
 				// Status is reset only when the selection actually changes, not when the same
 				// index is set again.
-				bool match = SetProperty(ref _axisSelected, value);
-				if (match)
+				bool changed = SetProperty(ref _axisSelected, value);
+				if (changed)
 				{
 					// リスト変更により初期化
 					ShowStatus_Init();
@@ -115,11 +115,11 @@ namespace MotorSupport.Product
 			_axis = AxisSelected;
 
 			// A false result means the pre-action check failed, so nothing is sent to the drive.
-			bool commError = AlarmManage.GetInstance().Check_ActionBefore(_axis,
+			bool checkResult = AlarmManage.GetInstance().Check_ActionBefore(_axis,
 					AlarmManage_CheckBasic.AutoAdjustment,
 					AlarmManage_CheckMode.Non,
 					AlarmManage_CheckServo.ServoOff);
-			if (!commError)
+			if (!checkResult)
 			{
 				ShowStatus(ProductWrite_ShowStatus.CommError);
 				RunFlag = false;
@@ -342,8 +342,7 @@ namespace MotorSupport.Product
 		{
 			CommManage_RwParameter[] data = _commManage.FromIoTable_ToCommData(axis, _paramManage.IoTableInfo[axis]);
 			CommAreaRw commAreaRw = new CommAreaRw(axis);
-			CommManage_Result result = commAreaRw.WriteExtra(3, data);
-			return result;
+			return commAreaRw.WriteExtra(3, data);
 		}
 
 		/// <summary>軸追加</summary>
