@@ -712,8 +712,7 @@ namespace MotorSupport.Adjustment
         {
             // The result is a rounded percentage, e.g. 1.234 / 1.0 gives 123. A rotor inertia of 0
             // yields infinity or NaN.
-            var rotorInertiaRatio = System.Math.Round(axisInertia / rotorInertia * 100);
-            return rotorInertiaRatio;
+            return System.Math.Round(axisInertia / rotorInertia * 100);
         }
 
         /// <summary>
@@ -734,9 +733,7 @@ namespace MotorSupport.Adjustment
 
             // 書込実行
             // 書込み条件：Ready時のみで即時書込み
-            var result = _commManage.CommandWrite(writeParam, null, true);
-
-            return result;
+            return _commManage.CommandWrite(writeParam, null, true);
         }
 
         /// <summary>
@@ -756,9 +753,7 @@ namespace MotorSupport.Adjustment
 
             // 書込実行
             // 書込み条件：Ready時のみで即時書込み
-            var result = _commManage.CommandWrite(writeParam, null, true);
-
-            return result;
+            return _commManage.CommandWrite(writeParam, null, true);
 
         }
 

@@ -260,9 +260,8 @@ namespace MotorSupport.Adjustment
             else
             {
                 // <ドライブ情報保存>
-                var save = _commManage.ActionSave(AxisSelected);
                 // データ確認
-                SensorConfigMsg = save;
+                SensorConfigMsg = _commManage.ActionSave(AxisSelected);
             }
         }
 

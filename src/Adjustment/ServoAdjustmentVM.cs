@@ -667,9 +667,7 @@ namespace MotorSupport.Adjustment
 
             // Points [1] and [2] are the end of acceleration and the start of deceleration on the
             // forward leg. Their difference is the time spent at constant speed.
-            double time = profiles[2].x - profiles[1].x;
-
-            return time;
+            return profiles[2].x - profiles[1].x;
         }
 
         // -------------------------------------------------------------------------------
@@ -684,9 +682,7 @@ namespace MotorSupport.Adjustment
 
             // Start to stop of the forward leg, plus the dwell, since [4] is the first reverse
             // point shifted by SpeedZeroTime.
-            double time = profiles[4].x - profiles[0].x;
-
-            return time;
+            return profiles[4].x - profiles[0].x;
         }
 
         // -------------------------------------------------------------------------------
@@ -899,8 +895,7 @@ namespace MotorSupport.Adjustment
                 new CommManage_RwParameter() { Axis = AxisSelected, Address = 2009, Data = MotorPositionWidth},                        // 位置決め幅
             };
             // Sends all five parameters in one write call for the selected axis.
-            CommManage_Result result = _commManage.CommandWrite(param, null, true);
-            return result;
+            return _commManage.CommandWrite(param, null, true);
         }
     }
 }

@@ -174,8 +174,7 @@ namespace MotorSupport.Adjustment
 			}
 			else
 			{
-				string saveMsg = _commManage.ActionSave(AxisSelected);
-				SaveMsg = saveMsg;
+				SaveMsg = _commManage.ActionSave(AxisSelected);
 			}
 		}
 

@@ -272,8 +272,7 @@ namespace MotorSupport.TestRun
             }
             //プロジェクトに登録
             _paramManage.IoTableInfo[axis] = ioTableFile;
-            bool result = _paramManage.SaveProject(_paramManage.ProjectFilePath);
-            return result;
+            return _paramManage.SaveProject(_paramManage.ProjectFilePath);
         }
 
 

@@ -148,12 +148,12 @@ namespace MotorSupport.TestRun
                 OnPropertyChanged("OriginReturnSelected");
 
                 // ※押当動作設定を
-                if (value == 1)
+                if (value == (int)OrgInsideParameter.OrgMethod.StopperPush)
                 {   // 押当動作
                     PushMethodEnable = true;
                     DetectedRangeEnable = true;
                 }
-                else if (value == 3)
+                else if (value == (int)OrgInsideParameter.OrgMethod.LimitSensor3)
                 {   // リミット3センサ方式
                     PushMethodEnable = false;
                     DetectedRangeEnable = true;

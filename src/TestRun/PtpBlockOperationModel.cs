@@ -700,8 +700,7 @@ namespace MotorSupport.TestRun
                 var str = where.Description;
                 // The axis name is the part of the description before its first space.
                 var axisName = str.Substring(0, str.IndexOf(" "));
-                PtpBlockAxis axis = ptpBlockCSV.seqAxis.FirstOrDefault(t => t.axisName == axisName);
-                return axis;
+                return ptpBlockCSV.seqAxis.FirstOrDefault(t => t.axisName == axisName);
             }
             return null;
 
@@ -783,7 +782,7 @@ namespace MotorSupport.TestRun
                                         move_distance);
 
                                 /** 動作時間の終了時間を求める **/
-                                operationTime = (double)result[3].x;
+                                operationTime = result[3].x;
                                 totalTime = operationTime + x.Info[i].pattren.WaitTime;
                             }
                             else if(axsisInfo[i].MachineryParam.Type == MachineryType.BallScrew)
@@ -795,7 +794,7 @@ namespace MotorSupport.TestRun
                                         move_distance);
 
                                 /** 動作時間の終了時間を求める **/
-                                operationTime = (double)result[3].x;
+                                operationTime = result[3].x;
                                 totalTime = operationTime + x.Info[i].pattren.WaitTime;
                             }
                         }
@@ -1124,10 +1123,8 @@ namespace MotorSupport.TestRun
         /// <returns></returns>
         public CommManage_Result CommandStopPtpBlock()
         {
-            CommManage_Result result;
             CommManage commManage = CommManage.GetInstance();
-            result = commManage.CommandStopPtpBlock();
-            return result;
+            return commManage.CommandStopPtpBlock();
         }
 #endregion
     }

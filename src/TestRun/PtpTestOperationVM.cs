@@ -391,11 +391,11 @@ namespace MotorSupport.TestRun
       var machinery = this._paramManage.GetMachineryInfo(AxisSelected);
 
       //描画バー計算
-      var recaData = this.GetProfiles(machinery.Type);
+      var profiles = this.GetProfiles(machinery.Type);
       // Needs at least one point; start and finish are the first and last x values, not a min and
       // max.
-      var start = recaData[0].x;
-      var finish = recaData[recaData.Count - 1].x;
+      var start = profiles[0].x;
+      var finish = profiles[profiles.Count - 1].x;
       // Pads the time axis by 10% of the span on each side. Example: 0 to 200 ms gives a range of
       // -20 to 220. A span of zero gives no padding.
       double diff_x = Math.Abs(finish - start) * 0.1;
@@ -420,10 +420,10 @@ namespace MotorSupport.TestRun
 
       double minSpeed = double.MaxValue;
       double maxSpeed = double.MinValue;
-      for (int i = 0; i < recaData.Count; i++)
+      for (int i = 0; i < profiles.Count; i++)
       {
-        if (recaData[i].speed < minSpeed) { minSpeed = recaData[i].speed; }
-        if (recaData[i].speed > maxSpeed) { maxSpeed = recaData[i].speed; }
+        if (profiles[i].speed < minSpeed) { minSpeed = profiles[i].speed; }
+        if (profiles[i].speed > maxSpeed) { maxSpeed = profiles[i].speed; }
       }
       // Pads the speed axis by 20% of the speed range. Example: 0 to 100 gives -20 to 120.
       var diff_speed = Math.Abs(maxSpeed - minSpeed) * 0.2;
@@ -449,9 +449,9 @@ namespace MotorSupport.TestRun
       {
         Color = OxyColors.Red
       };
-      for (int i = 0; i < recaData.Count; i++)
+      for (int i = 0; i < profiles.Count; i++)
       {
-        graph.Points.Add(new DataPoint(recaData[i].x, recaData[i].speed));
+        graph.Points.Add(new DataPoint(profiles[i].x, profiles[i].speed));
       }
       // The keys must match the axis Keys "ChX" and "ChY" so the series binds to these axes.
       graph.YAxisKey = "ChY";
@@ -537,10 +537,10 @@ namespace MotorSupport.TestRun
         }
         
         //内部値に変換
-        var endSpeed = this._paramManage.ChangeMachinerySpeed_ToInside(this.OperationMaxSpeed, this.AxisSelected);
+        var maxSpeedInside = this._paramManage.ChangeMachinerySpeed_ToInside(this.OperationMaxSpeed, this.AxisSelected);
 
         //PTPの書き込み
-        CommManage_Result result = this._commManage.WritePtpConfig(this.AxisSelected, endSpeed, this.OperationAccelerationTime);
+        CommManage_Result result = this._commManage.WritePtpConfig(this.AxisSelected, maxSpeedInside, this.OperationAccelerationTime);
         if (result != CommManage_Result.Success)
         {
           this.PtpTestMsg = this.GetPtpTestMsg(PtpTestStatus.Error);

@@ -312,8 +312,7 @@ namespace MotorSupport.TestRun
 			};
 
 			// パラメータ書込み
-			CommManage_Result rslt = _commManage.CommandWrite(speedTestOperation_ParamWrite, null, false);
-			return rslt;
+			return _commManage.CommandWrite(speedTestOperation_ParamWrite, null, false);
 		}
 
 		// 速度指令_停止
