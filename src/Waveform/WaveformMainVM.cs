@@ -129,7 +129,7 @@ namespace MotorSupport.Waveform
             _waveDivText = new ObservableCollection<string>();
 
             //表示谷内容の初期化
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < Constants.MaxOfWaveNum; i++)
             {
                 _waveDivText.Add("0");
             }
@@ -213,7 +213,7 @@ namespace MotorSupport.Waveform
             // and add four more.
             _waveformInfos = new ObservableCollection<WaveformInfo>();
 
-            for (int Count = 0; Count < 4; Count++)
+            for (int Count = 0; Count < Constants.MaxOfWaveNum; Count++)
             {
 
                 _waveformInfos.Add(new WaveformInfo());
@@ -377,7 +377,7 @@ namespace MotorSupport.Waveform
 
 
 
-            for (int Count = 0; Count < 4; Count++)
+            for (int Count = 0; Count < Constants.MaxOfWaveNum; Count++)
             {
                 double inMax = double.MinValue;
                 double inMin = double.MaxValue;
@@ -493,7 +493,7 @@ namespace MotorSupport.Waveform
         /// </summary>
         public void SetAxisName()
         {
-            for (int Count = 0; Count < 4; Count++)
+            for (int Count = 0; Count < Constants.MaxOfWaveNum; Count++)
             {
                 _waveformInfos[Count].Axis.Title = _waveformModel.GetWaveformViewName(Count);
             }

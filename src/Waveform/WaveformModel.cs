@@ -79,7 +79,7 @@ namespace MotorSupport.Waveform
         /// <summary>
         /// 波形個数（今は４固定）
         /// </summary>
-        static int _waveform_num = 4;
+        static int _waveform_num = Constants.MaxOfWaveNum;
 
         //プロット＋　トリガ波形情報格納用
         static Waveform_DataPoints[] _dataPoints
@@ -179,7 +179,7 @@ namespace MotorSupport.Waveform
 
             // Rejected only when both lengths differ from 4; _waveform_num has already been set
             // from wave before this check.
-            if (axis.Length != 4 && wave.Length != 4)
+            if (axis.Length != Constants.MaxOfWaveNum && wave.Length != Constants.MaxOfWaveNum)
                 return false;
 
             for (int Count = 0; Count < wave.Length; Count++)

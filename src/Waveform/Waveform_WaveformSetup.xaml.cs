@@ -169,7 +169,7 @@ namespace MotorSupport.Waveform
 			//Create for Collection Change detection
             _selectAxisItem = new ObservableCollection<ParamManage_AxisItem>();
             _selectWaveformNameItem = new ObservableCollection<Waveform_NameItems>();
-            for (int ii = 0; ii < 4; ii++)
+            for (int ii = 0; ii < Constants.MaxOfWaveNum; ii++)
 			{
                 _selectAxisItem.Add(new ParamManage_AxisItem());
                 _selectWaveformNameItem.Add(new Waveform_NameItems());
@@ -211,7 +211,7 @@ namespace MotorSupport.Waveform
             var traceInfo = _waveformModel.GetWaveform_TraceInfo();
             try
             {
-                for (int ii = 0; ii < 4; ii++)
+                for (int ii = 0; ii < Constants.MaxOfWaveNum; ii++)
                 {
                     // First throws when the device reports an Id with no matching item. The loop
                     // then stops, and later slots keep their earlier selections.
@@ -344,10 +344,10 @@ namespace MotorSupport.Waveform
             }
 
             //WaveForm Trace parameter
-            int[] traceAxis = new int[4];
-            int[] waveformId = new int[4];
-            int[] fixedChannel = new int[4];
-            for (int ii = 0; ii < 4; ii++)
+            int[] traceAxis = new int[Constants.MaxOfWaveNum];
+            int[] waveformId = new int[Constants.MaxOfWaveNum];
+            int[] fixedChannel = new int[Constants.MaxOfWaveNum];
+            for (int ii = 0; ii < Constants.MaxOfWaveNum; ii++)
             {
                 traceAxis[ii] = SelectAxisItem[ii].Id;
                 waveformId[ii] = SelectWaveformNameItem[ii].Id;
