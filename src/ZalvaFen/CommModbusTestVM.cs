@@ -1,3 +1,5 @@
+using System;
+using System.Threading.Tasks;
 using System.Windows.Input;
 
 using MotorSupport.ViewModel;
@@ -182,31 +184,41 @@ namespace MotorSupport.ZalvaFen
         }
 
         /// <summary>
-        /// Each command ignores its parameter and calls the matching ModbusXX method.
+        /// Each command ignores its parameter and calls the matching ModbusXX method through Request.
         /// </summary>
         public CommModbusTestVM()
         {
-            Button_Modbus01 = CreateCommand((v) => Modbus01());
-            Button_Modbus02 = CreateCommand((v) => Modbus02());
-            Button_Modbus05 = CreateCommand((v) => Modbus05());
-            Button_Modbus03i = CreateCommand((v) => Modbus03i());
-            Button_Modbus03f = CreateCommand((v) => Modbus03f());
-            Button_Modbus04i = CreateCommand((v) => Modbus04i());
-            Button_Modbus04f = CreateCommand((v) => Modbus04f());
-            Button_Modbus76i = CreateCommand((v) => Modbus76i());
-            Button_Modbus76f = CreateCommand((v) => Modbus76f());
-            Button_Modbus06 = CreateCommand((v) => Modbus06());
-            Button_Modbus16i = CreateCommand((v) => Modbus16i());
-            Button_Modbus16f = CreateCommand((v) => Modbus16f());
-            Button_Modbus77i = CreateCommand((v) => Modbus77i());
-            Button_Modbus77f = CreateCommand((v) => Modbus77f());
+            Button_Modbus01 = CreateCommand((v) => Request(Modbus01));
+            Button_Modbus02 = CreateCommand((v) => Request(Modbus02));
+            Button_Modbus05 = CreateCommand((v) => Request(Modbus05));
+            Button_Modbus03i = CreateCommand((v) => Request(Modbus03i));
+            Button_Modbus03f = CreateCommand((v) => Request(Modbus03f));
+            Button_Modbus04i = CreateCommand((v) => Request(Modbus04i));
+            Button_Modbus04f = CreateCommand((v) => Request(Modbus04f));
+            Button_Modbus76i = CreateCommand((v) => Request(Modbus76i));
+            Button_Modbus76f = CreateCommand((v) => Request(Modbus76f));
+            Button_Modbus06 = CreateCommand((v) => Request(Modbus06));
+            Button_Modbus16i = CreateCommand((v) => Request(Modbus16i));
+            Button_Modbus16f = CreateCommand((v) => Request(Modbus16f));
+            Button_Modbus77i = CreateCommand((v) => Request(Modbus77i));
+            Button_Modbus77f = CreateCommand((v) => Request(Modbus77f));
         }
 
         /// <summary>
-        /// The method is async void, so an int.Parse error or a failed await cannot be caught by
-        /// the caller and goes to the dispatcher.
+        /// Runs one request; a field that is not a number shows its error in place of the result.
         /// </summary>
-        public async void Modbus01()
+        private async void Request(Func<Task> modbus)
+        {
+            try
+            {
+                await modbus();
+            }
+            catch (Exception ex) when (ex is FormatException || ex is OverflowException)
+            {
+                CommResult = $"[{modbus.Method.Name}]  " + ex.Message;
+            }
+        }
+        public async Task Modbus01()
         {
             var result = await _commModbus.CommFunc01_Async(int.Parse(AxisNum));
             ShowInfo(result.Result);
@@ -214,7 +226,7 @@ namespace MotorSupport.ZalvaFen
             // Only the first value is shown, as four hex digits, for example 10 gives "0x000A".
             Text1Read = "0x" + ((int)result.ReadData[0]).ToString("X4");
         }
-        public async void Modbus02()
+        public async Task Modbus02()
         {
             var result = await _commModbus.CommFunc02_Async(int.Parse(AxisNum));
             ShowInfo(result.Result);
@@ -223,13 +235,13 @@ namespace MotorSupport.ZalvaFen
             // print in full.
             Text1Read = "0x" + ((int)result.ReadData[0]).ToString("X2");
         }
-        public async void Modbus05()
+        public async Task Modbus05()
         {
             var result = await _commModbus.CommFunc05_Async(int.Parse(AxisNum), int.Parse(Text2Addr), int.Parse(Text2Data));
             // This write returns only a result code, so no read fields are updated.
             ShowInfo(result);
         }
-        public async void Modbus03i()
+        public async Task Modbus03i()
         {
             var result = await _commModbus.CommFunc03i_Async(int.Parse(AxisNum), int.Parse(Text3Addr), int.Parse(Text3Num));
             ShowInfo(result.Result);
@@ -243,7 +255,7 @@ namespace MotorSupport.ZalvaFen
             if (3 <= readData.Length) Text3Data3 = readData[2].ToString();
             if (4 <= readData.Length) Text3Data4 = readData[3].ToString();
         }
-        public async void Modbus03f()
+        public async Task Modbus03f()
         {
             var result = await _commModbus.CommFunc03f_Async(int.Parse(AxisNum), int.Parse(Text3Addr), int.Parse(Text3Num));
             ShowInfo(result.Result);
@@ -254,7 +266,7 @@ namespace MotorSupport.ZalvaFen
             if (3 <= readData.Length) Text3Data3 = readData[2].ToString();
             if (4 <= readData.Length) Text3Data4 = readData[3].ToString();
         }
-        public async void Modbus04i()
+        public async Task Modbus04i()
         {
             var result = await _commModbus.CommFunc04i_Async(int.Parse(AxisNum), int.Parse(Text3Addr), int.Parse(Text3Num));
             ShowInfo(result.Result);
@@ -265,7 +277,7 @@ namespace MotorSupport.ZalvaFen
             if (3 <= readData.Length) Text3Data3 = readData[2].ToString();
             if (4 <= readData.Length) Text3Data4 = readData[3].ToString();
         }
-        public async void Modbus04f()
+        public async Task Modbus04f()
         {
             var result = await _commModbus.CommFunc04f_Async(int.Parse(AxisNum), int.Parse(Text3Addr), int.Parse(Text3Num));
             ShowInfo(result.Result);
@@ -279,7 +291,7 @@ namespace MotorSupport.ZalvaFen
         /// <summary>
         /// Same as the 03/04 reads, but SpecialId is also passed.
         /// </summary>
-        public async void Modbus76i()
+        public async Task Modbus76i()
         {
             var result = await _commModbus.CommFunc76i_Async(int.Parse(AxisNum), int.Parse(Text3Addr), int.Parse(Text3Num), int.Parse(SpecialId));
             ShowInfo(result.Result);
@@ -290,7 +302,7 @@ namespace MotorSupport.ZalvaFen
             if (3 <= readData.Length) Text3Data3 = readData[2].ToString();
             if (4 <= readData.Length) Text3Data4 = readData[3].ToString();
         }
-        public async void Modbus76f()
+        public async Task Modbus76f()
         {
             var result = await _commModbus.CommFunc76f_Async(int.Parse(AxisNum), int.Parse(Text3Addr), int.Parse(Text3Num), int.Parse(SpecialId));
             ShowInfo(result.Result);
@@ -301,7 +313,7 @@ namespace MotorSupport.ZalvaFen
             if (3 <= readData.Length) Text3Data3 = readData[2].ToString();
             if (4 <= readData.Length) Text3Data4 = readData[3].ToString();
         }
-        public async void Modbus06()
+        public async Task Modbus06()
         {
             var result = await _commModbus.CommFunc06_Async(int.Parse(AxisNum), int.Parse(Text4Addr), int.Parse(Text4Data));
             ShowInfo(result);
@@ -310,7 +322,7 @@ namespace MotorSupport.ZalvaFen
         /// The array length equals the count, so a count of 0 sends no values and a negative count
         /// throws.
         /// </summary>
-        public async void Modbus16i()
+        public async Task Modbus16i()
         {
             var num = int.Parse(Text5Num);
             var writeData = new int[num];
@@ -322,7 +334,7 @@ namespace MotorSupport.ZalvaFen
             var result = await _commModbus.CommFunc16i_Async(int.Parse(AxisNum), int.Parse(Text5Addr), num, writeData);
             ShowInfo(result);
         }
-        public async void Modbus16f()
+        public async Task Modbus16f()
         {
             var num = int.Parse(Text5Num);
             var writeData = new double[num];
@@ -335,7 +347,7 @@ namespace MotorSupport.ZalvaFen
             var result = await _commModbus.CommFunc16f_Async(int.Parse(AxisNum), int.Parse(Text5Addr), num, writeData);
             ShowInfo(result);
         }
-        public async void Modbus77i()
+        public async Task Modbus77i()
         {
             var num = int.Parse(Text5Num);
             var writeData = new int[num];
@@ -346,7 +358,7 @@ namespace MotorSupport.ZalvaFen
             var result = await _commModbus.CommFunc77i_Async(int.Parse(AxisNum), int.Parse(Text5Addr), num, writeData, int.Parse(SpecialId));
             ShowInfo(result);
         }
-        public async void Modbus77f()
+        public async Task Modbus77f()
         {
             var num = int.Parse(Text5Num);
             var writeData = new double[num];

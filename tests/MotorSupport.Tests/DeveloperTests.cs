@@ -275,6 +275,11 @@ namespace MotorSupport.Tests
 			Assert.Equal("[Modbus05]  ErrorException", vm.CommResult);
 			Assert.StartsWith("30-05-10-00-", vm.SendText);
 			Assert.StartsWith("30-85-02-", vm.ReceiveText);
+
+			// 数値でない入力：送らずにエラーを表示する
+			vm.AxisNum = "";
+			vm.Button_Modbus01.Execute(null);
+			Assert.StartsWith("[Modbus01]  ", vm.CommResult);
 		}
 
 		// ---- CommManageTest ----
