@@ -104,74 +104,115 @@ namespace MotorSupport.TestRun
             // each file.
             ptpBlockCSV.axisNum = 0;
 
-            using (System.IO.StreamReader sr = new System.IO.StreamReader(
-                FileName,
-                Encoding.GetEncoding("SHIFT_JIS")))
+            try
             {
-                using (var csv = new CsvHelper.CsvReader(sr, new System.Globalization.CultureInfo("ja-JP", false)))
+                using (System.IO.StreamReader sr = new System.IO.StreamReader(
+                    FileName,
+                    Encoding.GetEncoding("SHIFT_JIS")))
                 {
-                    // With no header record, CsvHelper names the dynamic record's columns Field1,
-                    // Field2 and so on, and every lookup below relies on those names.
-                    csv.Configuration.HasHeaderRecord = false;
-                    CSVFileHeader csvFlag = CSVFileHeader.None;
-                    while (csv.Read())
+                    using (var csv = new CsvHelper.CsvReader(sr, new System.Globalization.CultureInfo("ja-JP", false)))
                     {
-                        var rec = csv.GetRecord<dynamic>() as IDictionary<string, object>;
-                        // A row counts as a section header only when the second cell is empty.
-                        // Every following row belongs to that section until the next header
-                        // appears.
-                        if ((string)rec["Field1"] == "Axis" && (string)rec["Field2"] == "")
+                        // With no header record, CsvHelper names the dynamic record's columns Field1,
+                        // Field2 and so on, and every lookup below relies on those names.
+                        csv.Configuration.HasHeaderRecord = false;
+                        CSVFileHeader csvFlag = CSVFileHeader.None;
+                        while (csv.Read())
                         {
-                            csvFlag = CSVFileHeader.Axis;
-                        }
-                        else if ((string)rec["Field1"] == "Pattern" && (string)rec["Field2"] == "")
-                        {
-                            csvFlag = CSVFileHeader.Pattern;
-                        }
-                        else if ((string)rec["Field1"] == "Sequence" && (string)rec["Field2"] == "")
-                        {
-                            csvFlag = CSVFileHeader.Sequence;
-                        }
-                        else
-                        {
-                            if (csvFlag == CSVFileHeader.Axis)
+                            var rec = csv.GetRecord<dynamic>() as IDictionary<string, object>;
+                            // A row counts as a section header only when the second cell is empty.
+                            // Every following row belongs to that section until the next header
+                            // appears.
+                            if ((string)rec["Field1"] == "Axis" && (string)rec["Field2"] == "")
                             {
-                                // The axis-name row has to come before the mechanism row, because
-                                // mechanisms are attached to axes by their column position.
-                                if ((string)rec["Field1"] == "モータ軸名")
-                                {
-                                    if( PtpBlockReadAxis(rec,out errMsg) != PtpBlock_Result.Success)
-                                    {
-                                        ptpBlockCSV = null;
-                                        return PtpBlock_Result.Error;
-                                    }
-                                }
-                                if ((string)rec["Field1"] == "機構選択")
-                                {
-                                    if (PtpBlockReadMechanism(rec,out errMsg) != PtpBlock_Result.Success)
-                                    {
-                                        ptpBlockCSV = null;
-                                        return PtpBlock_Result.Error;
-                                    }
-                                }
+                                csvFlag = CSVFileHeader.Axis;
                             }
-                            else if (csvFlag == CSVFileHeader.Pattern)
+                            else if ((string)rec["Field1"] == "Pattern" && (string)rec["Field2"] == "")
                             {
-                                if ((string)rec["Field1"] != "")
+                                csvFlag = CSVFileHeader.Pattern;
+                            }
+                            else if ((string)rec["Field1"] == "Sequence" && (string)rec["Field2"] == "")
+                            {
+                                csvFlag = CSVFileHeader.Sequence;
+                            }
+                            else
+                            {
+                                if (csvFlag == CSVFileHeader.Axis)
                                 {
-                                    // Rows in the Pattern section before the "ラベル" title row are
-                                    // skipped. Only the rows after it are read as patterns.
-                                    if ((string)rec["Field1"] == "ラベル")
+                                    // The axis-name row has to come before the mechanism row, because
+                                    // mechanisms are attached to axes by their column position.
+                                    if ((string)rec["Field1"] == "モータ軸名")
                                     {
-                                        // The flag stays set for the rest of the file, so a later
-                                        // Pattern section does not need its own title row.
-                                        ptpBlock_pettern_idx = true;
-                                    }
-                                    else
-                                    {
-                                        if (ptpBlock_pettern_idx == true)
+                                        if( PtpBlockReadAxis(rec,out errMsg) != PtpBlock_Result.Success)
                                         {
-                                            if (PtpBlockReadPattern(rec,out errMsg) != PtpBlock_Result.Success)
+                                            ptpBlockCSV = null;
+                                            return PtpBlock_Result.Error;
+                                        }
+                                    }
+                                    if ((string)rec["Field1"] == "機構選択")
+                                    {
+                                        if (PtpBlockReadMechanism(rec,out errMsg) != PtpBlock_Result.Success)
+                                        {
+                                            ptpBlockCSV = null;
+                                            return PtpBlock_Result.Error;
+                                        }
+                                    }
+                                }
+                                else if (csvFlag == CSVFileHeader.Pattern)
+                                {
+                                    if ((string)rec["Field1"] != "")
+                                    {
+                                        // Rows in the Pattern section before the "ラベル" title row are
+                                        // skipped. Only the rows after it are read as patterns.
+                                        if ((string)rec["Field1"] == "ラベル")
+                                        {
+                                            // The flag stays set for the rest of the file, so a later
+                                            // Pattern section does not need its own title row.
+                                            ptpBlock_pettern_idx = true;
+                                        }
+                                        else
+                                        {
+                                            if (ptpBlock_pettern_idx == true)
+                                            {
+                                                if (PtpBlockReadPattern(rec,out errMsg) != PtpBlock_Result.Success)
+                                                {
+                                                    ptpBlockCSV = null;
+                                                    return PtpBlock_Result.Error;
+                                                }
+                                            }
+                                        }
+
+                                    }
+                                }
+                                else if (csvFlag == CSVFileHeader.Sequence)
+                                {
+                                    if ((string)rec["Field1"] != "")
+                                    {
+                                        // Every other non-empty row in the Sequence section is a
+                                        // numbered step. The axis-combination row must come before any
+                                        // step row, or PtpBlockReadSequenceInfo rejects the step.
+                                        if ((string)rec["Field1"] == "動作選択")
+                                        {
+                                            if ((string)rec["Field2"] == "1回動作") { ptpBlockCSV.sequenceCycle = PtpBlockSequenceCycle.OneTime; }
+                                            else if ((string)rec["Field2"] == "連続動作") { ptpBlockCSV.sequenceCycle = PtpBlockSequenceCycle.Continue; }
+                                            else
+                                            {
+                                                errMsg = "動作選択で指定されている" + (string)rec["Field2"] + "は指定できません。\r\n";
+                                                errMsg += "1回動作または、連続動作を指定してください。";
+                                                ptpBlockCSV = null;
+                                                return PtpBlock_Result.Error;
+                                            }
+                                        }
+                                        else if ((string)rec["Field1"] == "各軸動作の組み合わせ")
+                                        {
+                                            if(PtpBlockReadSequenceAxis(rec,out errMsg) != PtpBlock_Result.Success)
+                                            {
+                                                ptpBlockCSV = null;
+                                                return PtpBlock_Result.Error;
+                                            }
+                                        }
+                                        else
+                                        {
+                                            if(PtpBlockReadSequenceInfo(rec, out errMsg) !=  PtpBlock_Result.Success)
                                             {
                                                 ptpBlockCSV = null;
                                                 return PtpBlock_Result.Error;
@@ -181,47 +222,15 @@ namespace MotorSupport.TestRun
 
                                 }
                             }
-                            else if (csvFlag == CSVFileHeader.Sequence)
-                            {
-                                if ((string)rec["Field1"] != "")
-                                {
-                                    // Every other non-empty row in the Sequence section is a
-                                    // numbered step. The axis-combination row must come before any
-                                    // step row, or PtpBlockReadSequenceInfo rejects the step.
-                                    if ((string)rec["Field1"] == "動作選択")
-                                    {
-                                        if ((string)rec["Field2"] == "1回動作") { ptpBlockCSV.sequenceCycle = PtpBlockSequenceCycle.OneTime; }
-                                        else if ((string)rec["Field2"] == "連続動作") { ptpBlockCSV.sequenceCycle = PtpBlockSequenceCycle.Continue; }
-                                        else
-                                        {
-                                            errMsg = "動作選択で指定されている" + (string)rec["Field2"] + "は指定できません。\r\n";
-                                            errMsg += "1回動作または、連続動作を指定してください。";
-                                            ptpBlockCSV = null;
-                                            return PtpBlock_Result.Error;
-                                        }
-                                    }
-                                    else if ((string)rec["Field1"] == "各軸動作の組み合わせ")
-                                    {
-                                        if(PtpBlockReadSequenceAxis(rec,out errMsg) != PtpBlock_Result.Success)
-                                        {
-                                            ptpBlockCSV = null;
-                                            return PtpBlock_Result.Error;
-                                        }
-                                    }
-                                    else
-                                    {
-                                        if(PtpBlockReadSequenceInfo(rec, out errMsg) !=  PtpBlock_Result.Success)
-                                        {
-                                            ptpBlockCSV = null;
-                                            return PtpBlock_Result.Error;
-                                        }
-                                    }
-                                }
-
-                            }
                         }
                     }
                 }
+            }
+            catch (Exception ex) when (ex is FormatException || ex is System.IO.IOException)
+            {
+                errMsg = ex.Message;
+                ptpBlockCSV = null;
+                return PtpBlock_Result.Error;
             }
             // The file name is recorded only after a successful read, so after a failed read it
             // still names the last plan that loaded.
@@ -303,6 +312,11 @@ namespace MotorSupport.TestRun
                     PtpBlockAxis ptpBlockAxis = ptpBlockCSV.AxisInfo.Find(a => a.axisName == (string)columns[field]);
                     if (ptpBlockAxis != null)
                     {
+                        if (ptpBlockAxis.MachineryParam == null)
+                        {
+                            errMsg = "軸名：" + (string)columns[field] + "に機構が記載されていません。";
+                            return PtpBlock_Result.Error;
+                        }
                         ptpBlockCSV.seqAxisNum++;
 
                         // A separate copy is made so that position tracking on sequence axes never
@@ -441,7 +455,7 @@ namespace MotorSupport.TestRun
             {
                 string _movement = (string)columns["Field3"];
                 // double.Parse uses the current culture and throws on text that is not a number.
-                // That exception is not turned into errMsg here, so it reaches the caller.
+                // PtpBlockCSVReadFile turns that exception into the error result.
                 movement = double.Parse(_movement);
             }
             else
@@ -848,10 +862,11 @@ namespace MotorSupport.TestRun
                     break;
                 }
             }
-            if (idx < 0 || idx > ptpBlockCSV.seqAxis.Count)
+            if (idx < 0 || idx >= ptpBlockCSV.seqAxis.Count)
             {
                 ILog logger_1 = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
                 logger_1.Error("グラフ表示する際に該当する軸が見つからない");
+                return plotDatas;
             }
             PtpBlockAxis axis = ptpBlockCSV.seqAxis[idx];
             // Position tracking starts again here, separately from CalcMoveTime, so plotting does

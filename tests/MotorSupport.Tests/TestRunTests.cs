@@ -240,8 +240,30 @@ namespace MotorSupport.Tests
 				"モータ軸名,軸9");
 			Assert.Equal(PtpBlockOperationModel.PtpBlock_Result.Error, model.PtpBlockCSVReadFile(unknownAxis, out msg));
 			Assert.Equal("軸名：軸9が存在しません。", msg);
+
+			// 数値でない最高速度：読み込み失敗、途中の表は残さない
+			string notNumber = WritePtpBlock(
+				"Axis,",
+				"モータ軸名,軸1",
+				"機構選択,回転減速機",
+				"Pattern,",
+				"ラベル,軸名,移動量,最高速度,加速時間,待ち時間,移動量指定,位置決め完了",
+				"A1,軸1,90,速い,30,0,絶対値,〇");
+			Assert.Equal(PtpBlockOperationModel.PtpBlock_Result.Error, model.PtpBlockCSVReadFile(notNumber, out msg));
+			Assert.False(model.IsCSVRead());
+
+			// 機構選択の無い軸を動作の組み合わせに使う
+			string noMechanism = WritePtpBlock(
+				"Axis,",
+				"モータ軸名,軸1",
+				"Sequence,",
+				"各軸動作の組み合わせ,軸1");
+			Assert.Equal(PtpBlockOperationModel.PtpBlock_Result.Error, model.PtpBlockCSVReadFile(noMechanism, out msg));
+			Assert.Equal("軸名：軸1に機構が記載されていません。", msg);
 			File.Delete(bad);
 			File.Delete(unknownAxis);
+			File.Delete(notNumber);
+			File.Delete(noMechanism);
 		}
 
 		[Fact]
