@@ -1258,7 +1258,8 @@ namespace MotorSupport.Comm
                 return CommManage_Result.ErrorClosed;
 
             //キャンセルトークンを作りなおす
-            _actionCancelTokenSource = new CancellationTokenSource();
+            if (StateManage_Ready(CommType.Action))
+                _actionCancelTokenSource = new CancellationTokenSource();
 
             //別スレッド実行
             var task = Task.Run(() => CommandActionType1_Task(axis, 2202, data, callback, _actionCancelTokenSource.Token));
@@ -1339,7 +1340,8 @@ namespace MotorSupport.Comm
             }
 
             //キャンセルトークンを作りなおす
-            _actionCancelTokenSource = new CancellationTokenSource();
+            if (StateManage_Ready(CommType.Action))
+                _actionCancelTokenSource = new CancellationTokenSource();
 
             //別スレッド実行
             var task = Task.Run(() => CommandActionType2_Task(writeParam, oneWayTime, callback, _actionCancelTokenSource.Token));
@@ -1411,7 +1413,8 @@ namespace MotorSupport.Comm
                 return CommManage_Result.ErrorClosed;
 
             //キャンセルトークンを作りなおす
-            _ptpBlockCancelTokenSource = new CancellationTokenSource();
+            if (StateManage_Ready(CommType.Action))
+                _ptpBlockCancelTokenSource = new CancellationTokenSource();
 
             //一連動作を開始する
             var task = Task.Run(() => PtpBlockRun_Task(callback, _ptpBlockCancelTokenSource.Token));
@@ -1629,11 +1632,11 @@ namespace MotorSupport.Comm
 
                         _actionTimer.Stop();
                         StateManage_Stop(CommType.Action);
-                        callback?.Invoke(status);
 
                         result = CommManage_Result.Cancel;
                         status.status = PtpBlockOperationVM.PtpBlockStatusType.Finish;
                         status.result = result;
+                        callback?.Invoke(status);
                         return result;
                     }
                 }
@@ -1868,7 +1871,7 @@ namespace MotorSupport.Comm
                         alermManage.addCurrentAlerm(LoopAxis.Axis.SlaveAddress, 102);
                         ILog logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
                         logger.Error("Busy Read Error");
-                        break;
+                        return result;
                     }
 
                     if (readParam[0].Data == 0)//Busy OFF
@@ -2082,7 +2085,8 @@ namespace MotorSupport.Comm
                 return CommManage_Result.ErrorClosed;
 
             //キャンセルトークンを作りなおす
-            _actionCancelTokenSource = new CancellationTokenSource();
+            if (StateManage_Ready(CommType.Action))
+                _actionCancelTokenSource = new CancellationTokenSource();
 
             //別スレッド実行
             var task = Task.Run(() => CommandActionInertiaEstimation_Task(axis, param, callback, _actionCancelTokenSource.Token));
@@ -2161,7 +2165,8 @@ namespace MotorSupport.Comm
                 return CommManage_Result.ErrorClosed;
 
             //キャンセルトークンを作りなおす
-            _actionCancelTokenSource = new CancellationTokenSource();
+            if (StateManage_Ready(CommType.Action))
+                _actionCancelTokenSource = new CancellationTokenSource();
 
             //別スレッド実行
             var task = Task.Run(() => CommandActionOriginReturn_Task(axis, param, callback, _actionCancelTokenSource.Token));
@@ -2243,7 +2248,8 @@ namespace MotorSupport.Comm
                 return CommManage_Result.ErrorClosed;
 
             //キャンセルトークンを作りなおす
-            _actionCancelTokenSource = new CancellationTokenSource();
+            if (StateManage_Ready(CommType.Action))
+                _actionCancelTokenSource = new CancellationTokenSource();
             if (isWait)
             {
                 var task = CommandActionAutoAdjustment_Task(axis, adjustMode, callback, _actionCancelTokenSource.Token);
@@ -2361,7 +2367,8 @@ namespace MotorSupport.Comm
                 return CommManage_Result.ErrorClosed;
 
             //キャンセルトークンを作りなおす
-            _actionCancelTokenSource = new CancellationTokenSource();
+            if (StateManage_Ready(CommType.Action))
+                _actionCancelTokenSource = new CancellationTokenSource();
 
             //別スレッド実行
             Task.Run(() => CommandAction_Speed_Task(axis, speed, acceleration, _actionCancelTokenSource.Token, callinterval, callback));
@@ -2890,7 +2897,8 @@ namespace MotorSupport.Comm
                 return CommManage_Result.ErrorClosed;
 
             //キャンセルトークンを作りなおす
-            _actionCancelTokenSource = new CancellationTokenSource();
+            if (StateManage_Ready(CommType.Action))
+                _actionCancelTokenSource = new CancellationTokenSource();
 
             //別スレッド実行
             var task = Task.Run(() => CommandActionType1_Task(axis, 13, 1, callback, _actionCancelTokenSource.Token));

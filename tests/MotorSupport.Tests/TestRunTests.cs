@@ -186,6 +186,28 @@ namespace MotorSupport.Tests
 			Assert.InRange(alarmed.ElapsedMilliseconds, 0, 1500);
 			Assert.Equal("ステータス :  PTPブロック動作 異常終了", vm.PtpBlockMsg);
 			File.Delete(csv);
+
+			// 待ち時間中の停止：行の終わりで止まり、その結果が画面に届く
+			csv = WritePtpBlock(
+				"Axis,",
+				"モータ軸名,軸1",
+				"機構選択,回転減速機",
+				"Pattern,",
+				"ラベル,軸名,移動量,最高速度,加速時間,待ち時間,移動量指定,位置決め完了",
+				"D1,軸1,5,100,30,2500,相対値,〇",
+				"Sequence,",
+				"動作選択,1回動作",
+				"各軸動作の組み合わせ,軸1",
+				"1,D1");
+			float from = _fx.Drive.GetFloat(1, 2202);
+			Microsoft.Win32.FileDialog.Next.Enqueue(csv);
+			vm.Button_ReadCSV.Execute(null);
+			vm.Button_PtpRun.Execute(null);
+			Assert.True(DriveFixture.WaitFor(() => _fx.Drive.GetFloat(1, 2202) != from));
+			Thread.Sleep(500);
+			vm.Button_PtpRun.Execute(null);
+			Assert.True(DriveFixture.WaitFor(() => vm.PtpBlockMsg == "ステータス :  Cancel"));
+			File.Delete(csv);
 		}
 
 		[Fact]
@@ -282,6 +304,10 @@ namespace MotorSupport.Tests
 				Assert.True(DriveFixture.WaitFor(() => Math.Abs(vm.DetectionSpeed - 150) < 0.01));
 				Assert.Equal(3, _fx.Drive.GetRegister(1, 2067));
 				Assert.Equal(800f, _fx.Drive.GetFloat(1, 2230));
+				// 実行中に頼まれた別のアクションは断られ、停止は速度指令に届いたまま
+				CommManage_Result? other = null;
+				CommManage.GetInstance().CommandActionPtp(1, 10, r => other = r);
+				Assert.True(DriveFixture.WaitFor(() => other == CommManage_Result.ErrorAlreadyRunning));
 			}
 			finally
 			{
