@@ -226,15 +226,19 @@ namespace MotorSupport.Stubs
 		{
 			var buf = new List<byte>();
 			var tmp = new byte[1024];
+			var silence = System.Diagnostics.Stopwatch.StartNew();
 			while (_running)
 			{
 				int n = 0;
 				try
 				{
-					n = _port.Read(tmp, 0, tmp.Length);
-				}
-				catch (TimeoutException)
-				{
+					// only bytes already waiting are read: on Linux a Read that ends in its timeout
+					// can drop bytes that arrive as it ends
+					int waiting = _port.BytesToRead;
+					if (waiting > 0)
+					{
+						n = _port.Read(tmp, 0, Math.Min(waiting, tmp.Length));
+					}
 				}
 				catch (Exception)
 				{
@@ -242,14 +246,19 @@ namespace MotorSupport.Stubs
 				}
 				if (n == 0)
 				{
-					// silence ends a frame whose length is not known (unknown function code)
-					if (buf.Count > 0)
+					// 20 ms of silence ends a frame whose length is not known (unknown function code)
+					if (silence.ElapsedMilliseconds >= 20)
 					{
-						Serve(buf.ToArray());
+						if (buf.Count > 0)
+						{
+							Serve(buf.ToArray());
+						}
+						buf.Clear();
 					}
-					buf.Clear();
+					Thread.Sleep(1);
 					continue;
 				}
+				silence.Restart();
 				buf.AddRange(new ArraySegment<byte>(tmp, 0, n));
 				int len;
 				while ((len = FrameLength(buf)) > 0 && buf.Count >= len)
