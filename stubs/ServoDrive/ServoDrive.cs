@@ -48,7 +48,7 @@ namespace MotorSupport.Stubs
 		/// JSON: its format, Param values and special-data formats); null keeps every register 0</param>
 		public ServoDrive(string portName, string paramFile = null, int baudRate = 115200)
 		{
-			_port = new SerialPort(portName, baudRate, Parity.None, 8, StopBits.One) { ReadTimeout = 20 };
+			_port = new SerialPort(portName, baudRate, Parity.None, 8, StopBits.One);
 			if (paramFile != null)
 			{
 				Load(paramFile);
